@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using De.Lantavo.Client.XamlTools.ViewHelpers;
+using De.Lantavo.Client.XamlTools.Views;
+
+namespace De.Lantavo.TrackSystem.Views
+{
+    /// <summary>
+    /// Interaction logic for LantavoLdapSettingControl.xaml
+    /// </summary>
+    public partial class LantavoLdapSettingControl
+    {
+        public LantavoLdapSettingControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Opens the role mapping window through the singleton helper, so repeated clicks reuse one
+        /// window owned by the main window.
+        /// </summary>
+        private void LdapRoleMappingButton_Click(object sender, RoutedEventArgs e)
+        {
+            LantavoWindowSingleton<LantavoLdapRoleMappingWindow>.CreateOrActivateOwnedByMainWindow();
+        }
+    }
+}
