@@ -1,0 +1,128 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using De.Lantavo.CardReader;
+using De.Lantavo.Common;
+using Ninject;
+
+namespace De.Lantavo.TrackSystem.Tests
+{
+    /// <summary>
+    /// Starts pcscd (when it is not running) with its virtual reader, and binds the card reader
+    /// provider as the program does; presents cards through stubs/cardreader.
+    /// </summary>
+    public sealed class CardReaderFixture : IDisposable
+    {
+        public const string Reader = "Virtual PCD 00 00";
+        private readonly Process _pcscd;
+        private readonly string _script;
+
+        public CardReaderFixture()
+        {
+            var root = new DirectoryInfo( AppContext.BaseDirectory );
+            while ( !File.Exists( Path.Combine( root.FullName, "TrackSystem.sln" ) ) )
+            {
+                root = root.Parent;
+            }
+            _script = Path.Combine( root.FullName, "stubs", "cardreader", "vcard.py" );
+            try
+            {
+                using var socket = new Socket( AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified );
+                socket.Connect( new UnixDomainSocketEndPoint( "/run/pcscd/pcscd.comm" ) );
+            }
+            catch ( SocketException )
+            {
+                _pcscd = Start( "pcscd", "--foreground" );
+            }
+            var kernel = new StandardKernel();
+            kernel.Bind<ILantavoCardReaderProvider>().To<LantavoWinScardReaderProvider>().InSingletonScope();
+            Provider = kernel.Get<ILantavoCardReaderProvider>();
+            Assert( Wait( () =>
+            {
+                Provider.Initialize( Reader, LantavoCardType.MifareClassic1k );
+                return Provider.CardReaderOnline;
+            } ), "pcscd shows no reader " + Reader );
+        }
+
+        public ILantavoCardReaderProvider Provider { get; }
+
+        /// <summary>
+        /// Lays a card on the reader until the result is disposed, which waits until it is gone.
+        /// </summary>
+        public IDisposable PresentCard( params string[] arguments )
+        {
+            var card = Start( "python3", arguments.Prepend( _script ).ToArray() );
+            return new Removal( () =>
+            {
+                card.Kill();
+                card.WaitForExit();
+                Assert( Wait( () => Provider.ReadCurrentCardId() == null ), "the card stays" );
+                // The virtual reader reports a gone card at its next presence poll (every 0.4 s); a
+                // card presented before would be taken for the same card.
+                Thread.Sleep( 1000 );
+            } );
+        }
+
+        public static bool Wait( Func<bool> condition )
+        {
+            var watch = Stopwatch.StartNew();
+            while ( !condition() )
+            {
+                if ( watch.Elapsed > TimeSpan.FromSeconds( 15 ) )
+                {
+                    return false;
+                }
+                Thread.Sleep( 100 );
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            if ( _pcscd != null )
+            {
+                // A clean stop removes pcscd's socket and pid file, so a later start finds none.
+                Process.Start( "kill", _pcscd.Id.ToString() ).WaitForExit();
+                if ( !_pcscd.WaitForExit( 5000 ) )
+                {
+                    _pcscd.Kill();
+                }
+            }
+        }
+
+        private static Process Start( string fileName, params string[] arguments )
+        {
+            var info = new ProcessStartInfo( fileName, arguments ) { RedirectStandardOutput = true, RedirectStandardError = true };
+            var process = Process.Start( info );
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        private static void Assert( bool condition, string message )
+        {
+            if ( !condition )
+            {
+                throw new TimeoutException( message );
+            }
+        }
+
+        private sealed class Removal : IDisposable
+        {
+            private readonly Action _remove;
+
+            public Removal( Action remove )
+            {
+                _remove = remove;
+            }
+
+            public void Dispose()
+            {
+                _remove();
+            }
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading.Tasks;
+using De.Lantavo.CardReader;
+using De.Lantavo.Common;
+using Xunit;
+
+namespace De.Lantavo.TrackSystem.Tests
+{
+    /// <summary>
+    /// The card reader provider against pcscd's virtual reader and the card stand-in, whose memory
+    /// byte at address a holds a % 256 (sector 1 starts at address 64).
+    /// </summary>
+    public class CardReaderTests : IClassFixture<CardReaderFixture>
+    {
+        private const string KeyA = "A0A1A2A3A4A5";
+        private const string KeyB = "B0B1B2B3B4B5";
+        private const string Wrong = "FFFFFFFFFFFF";
+        private readonly CardReaderFixture _fixture;
+
+        public CardReaderTests( CardReaderFixture fixture )
+        {
+            _fixture = fixture;
+        }
+
+        private ILantavoCardReaderProvider Provider => _fixture.Provider;
+
+        [Fact]
+        public void ReadsTheIdOfTheCardOnTheReader()
+        {
+            using ( _fixture.PresentCard( "04A1B2C3" ) )
+            {
+                Assert.True( CardReaderFixture.Wait( () => Provider.ReadCurrentCardId() != null ) );
+                Assert.Equal( "04A1B2C3", Provider.ReadCurrentCardId() );
+            }
+        }
+
+        [Fact]
+        public void ANewlyPresentedCardRaisesCardFoundWithItsId()
+        {
+            var found = new ConcurrentQueue<string>();
+            Provider.CardFound += ( sender, e ) => found.Enqueue( e.CardId );
+            using ( _fixture.PresentCard( "0411223344556677" ) )
+            {
+                Assert.True( CardReaderFixture.Wait( () => found.Contains( "0411223344556677" ) ) );
+            }
+        }
+
+        [Theory]
+        [InlineData( LantavoCardKeyMode.KeyA, KeyA, Wrong, 35, 39, "cdefg" )]
+        [InlineData( LantavoCardKeyMode.KeyB, Wrong, KeyB, 14, 18, "NOPQR" )]
+        [InlineData( LantavoCardKeyMode.BothKeys, Wrong, KeyB, 0, 1, "@A" )]
+        [InlineData( LantavoCardKeyMode.KeyA, Wrong, KeyB, 0, 1, null )]
+        [InlineData( LantavoCardKeyMode.BothKeys, Wrong, Wrong, 0, 1, null )]
+        public async Task ReadsTheSectorBytesAskedForWithTheRightKeyOnly( LantavoCardKeyMode keyMode, string keyA, string keyB, int startIndex, int endIndex, string expected )
+        {
+            using ( _fixture.PresentCard( "04A1B2C3", "--key-a", KeyA, "--key-b", KeyB ) )
+            {
+                Assert.True( CardReaderFixture.Wait( () => Provider.ReadCurrentCardId() != null ) );
+                Assert.Equal( expected, await Provider.ReadData( 1, startIndex, endIndex, keyMode, keyA, keyB ) );
+            }
+        }
+
+        [Fact]
+        public async Task WithoutACardNothingIsRead()
+        {
+            Assert.Null( Provider.ReadCurrentCardId() );
+            Assert.Null( await Provider.ReadData( 1, 0, 15, LantavoCardKeyMode.KeyA, Wrong, Wrong ) );
+        }
+    }
+}

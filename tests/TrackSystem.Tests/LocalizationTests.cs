@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+using De.Lantavo.Common.Localization;
+using Xunit;
+
+namespace De.Lantavo.TrackSystem.Tests
+{
+    /// <summary>
+    /// Switches the global culture; other tests that depend on it join this collection.
+    /// </summary>
+    [Collection( "Localization" )]
+    public class LocalizationTests : IDisposable
+    {
+        private enum LantavoAccountingFieldRestriction { Active }
+
+        private static CultureInfo Culture => LantavoLocalization.CurrentCulture.Culture;
+
+        public void Dispose()
+        {
+            LantavoLocalization.SetCurrentCulture( "en", false );
+        }
+
+        [Fact]
+        public void Lookups_InEnglishAndGerman()
+        {
+            LantavoLocalization.SetCurrentCulture( "en-US", false );
+            Assert.Equal( "Users", Culture.GetLocalizedStringForKey( "_EditorString_Users" ) );
+            Assert.Equal( "Accounting field 2", Culture.GetLocalizedStringForFormatKey( "_EditorString_AccountingFieldHeaderName", 2 ) );
+            Assert.Equal( "Active", Culture.GetLocalizedStringForEnum( LantavoAccountingFieldRestriction.Active, LantavoLocalizationPurpose.Display, LantavoLocalizationContext.None ) );
+
+            LantavoLocalization.SetCurrentCulture( "de-DE", false );
+            Assert.Equal( "Benutzer", Culture.GetLocalizedStringForKey( "_EditorString_Users" ) );
+            Assert.Equal( "Aktiv", Culture.GetLocalizedStringForEnum( LantavoAccountingFieldRestriction.Active, LantavoLocalizationPurpose.Display, LantavoLocalizationContext.None ) );
+        }
+
+        [Fact]
+        public void MissingKeys_YieldKeyOrDisplayName()
+        {
+            Assert.Equal( "No.Such.Key", Culture.GetLocalizedStringForKey( "No.Such.Key" ) );
+            Assert.Equal( "Roles", Culture.GetLocalizedStringOrDisplayName( "_EditorString_Roles", "Shown" ) );
+            Assert.Equal( "Shown", Culture.GetLocalizedStringOrDisplayName( "No.Such.Key", "Shown" ) );
+            Assert.Equal( "Shown", Culture.GetLocalizedStringOrDisplayName( null, "Shown" ) );
+        }
+
+        [Fact]
+        public void SetCurrentCulture_RaisesOnChangeOrWhenForced()
+        {
+            var raised = new List<string>();
+            EventHandler<System.ComponentModel.PropertyChangedEventArgs> handler = ( s, e ) => raised.Add( e.PropertyName );
+            LantavoLocalization.SetCurrentCulture( "en", false );
+            LantavoLocalization.StaticPropertyChanged += handler;
+            try
+            {
+                Assert.True( LantavoLocalization.SetCurrentCulture( "de-AT", false ) );
+                Assert.Equal( "de", Culture.TwoLetterISOLanguageName );
+                Assert.False( LantavoLocalization.SetCurrentCulture( "de", false ) );
+                Assert.Single( raised );
+                LantavoLocalization.SetCurrentCulture( "de", true );
+                Assert.True( LantavoLocalization.SetCurrentCulture( "xx-unknown", false ) );
+                Assert.Equal( "en", Culture.TwoLetterISOLanguageName );
+                Assert.Equal( new[] { "CurrentCulture", "CurrentCulture", "CurrentCulture" }, raised );
+            }
+            finally
+            {
+                LantavoLocalization.StaticPropertyChanged -= handler;
+            }
+        }
+    }
+}
