@@ -54,7 +54,7 @@ namespace LantavoClientComponentsPortable.Controllers
         private string GetPath()
         {
             var data = ClientSetting.GetExternalInitializationData();
-            return Path.Combine( Environment.GetFolderPath( data.Folder ), data.FolderName, data.FileName );
+            return Path.Combine( Environment.GetFolderPath( data.Folder, Environment.SpecialFolderOption.Create ), data.FolderName, data.FileName );
         }
     }
 }

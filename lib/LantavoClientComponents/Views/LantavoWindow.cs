@@ -1,0 +1,35 @@
+using System.Windows;
+using De.Lantavo.Client.XamlTools.ViewModels;
+
+namespace De.Lantavo.Client.Common.Views
+{
+    /// <summary>
+    /// Base of the program's windows: closes itself when its LantavoWindowViewModel asks for it.
+    /// </summary>
+    public class LantavoWindow : Window
+    {
+        public LantavoWindow()
+        {
+            DataContextChanged += This_DataContextChanged;
+        }
+
+        private void This_DataContextChanged( object sender, DependencyPropertyChangedEventArgs e )
+        {
+            if( e.OldValue is LantavoWindowViewModel oldViewModel )
+            {
+                oldViewModel.CloseRequested -= ViewModel_CloseRequested;
+            }
+
+            if( e.NewValue is LantavoWindowViewModel newViewModel )
+            {
+                newViewModel.CloseRequested += ViewModel_CloseRequested;
+                Topmost = newViewModel.TopMost;
+            }
+        }
+
+        private void ViewModel_CloseRequested( object sender, bool withoutWork )
+        {
+            Close();
+        }
+    }
+}

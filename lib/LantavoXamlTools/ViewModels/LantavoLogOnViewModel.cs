@@ -1,0 +1,148 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+
+using CommunityToolkit.Mvvm.Input;
+using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Common;
+
+namespace De.Lantavo.Client.XamlTools.ViewModels
+{
+    /// <summary>
+    /// Logs a user on with user name and password through the user accounting controller.
+    /// </summary>
+    public class LantavoLogOnViewModel : LantavoControlViewModel
+    {
+        private readonly ILantavoUserAccountingController _userAccountingController;
+        private string _userName;
+        private string _password;
+        private bool _logOnFailed;
+        private bool _windowsIdentityMode;
+
+        public LantavoLogOnViewModel( ILantavoUserAccountingController userAccountingController )
+        {
+            _userAccountingController = userAccountingController ?? throw new ArgumentNullException( nameof( userAccountingController ) );
+            _userAccountingController.PropertyChanged += UserAccountingController_PropertyChanged;
+            LogOnCommand = new AsyncRelayCommand( LogOnAsync, () => !string.IsNullOrWhiteSpace( UserName ) );
+        }
+
+        /// <summary>
+        /// Raised after a successful log-on.
+        /// </summary>
+        public event EventHandler LogOnSucceeded;
+
+        public string UserName
+        {
+            get { return _userName; }
+            set
+            {
+                if( _userName != value )
+                {
+                    _userName = value;
+                    OnPropertyChanged();
+                    LogOnCommand.NotifyCanExecuteChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Cleared after a successful log-on.
+        /// </summary>
+        public string Password
+        {
+            get { return _password; }
+            set
+            {
+                if( _password != value )
+                {
+                    _password = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// True after a log-on the server refused, until the next try.
+        /// </summary>
+        public bool LogOnFailed
+        {
+            get { return _logOnFailed; }
+            private set
+            {
+                if( _logOnFailed != value )
+                {
+                    _logOnFailed = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// True while a user is authenticated.
+        /// </summary>
+        public bool IsLoggedOn => _userAccountingController.Authentication != null;
+
+        /// <summary>
+        /// True: the view offers the log-on of the current Windows user instead of the name and
+        /// password fields.
+        /// </summary>
+        public bool WindowsIdentityMode
+        {
+            get { return _windowsIdentityMode; }
+            set
+            {
+                if( _windowsIdentityMode != value )
+                {
+                    _windowsIdentityMode = value;
+                    OnPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// True: a log-on is refused while a view model has dirty issues (unsaved edits that the
+        /// new session's data would replace).
+        /// </summary>
+        public bool DoSendCheckDirtyIssuesMessage { get; set; }
+
+        public AsyncRelayCommand LogOnCommand { get; }
+
+        public override void Cleanup()
+        {
+            _userAccountingController.PropertyChanged -= UserAccountingController_PropertyChanged;
+            base.Cleanup();
+        }
+
+        private async Task LogOnAsync()
+        {
+            if( DoSendCheckDirtyIssuesMessage && SendCheckDirtyIssuesMessage() )
+            {
+                return;
+            }
+            LogOnFailed = false;
+            try
+            {
+                if( await _userAccountingController.TryAuthenticateUserAsync( new LantavoCredential { Identifier = UserName, Password = Password } ) )
+                {
+                    Password = null;
+                    LogOnSucceeded?.Invoke( this, EventArgs.Empty );
+                    return;
+                }
+            }
+            catch( Exception ex )
+            {
+                LantavoTracer.TraceException( ex );
+            }
+            LogOnFailed = true;
+        }
+
+        private void UserAccountingController_PropertyChanged( object sender, PropertyChangedEventArgs e )
+        {
+            if( e.PropertyName == nameof( ILantavoUserAccountingController.Authentication ) )
+            {
+                OnPropertyChanged( nameof( IsLoggedOn ) );
+            }
+        }
+    }
+}

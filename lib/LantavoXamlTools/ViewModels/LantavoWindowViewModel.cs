@@ -1,0 +1,52 @@
+using System;
+
+using CommunityToolkit.Mvvm.Input;
+
+namespace De.Lantavo.Client.XamlTools.ViewModels
+{
+    /// <summary>
+    /// Base of the view models of windows. The view closes its window on CloseRequested.
+    /// </summary>
+    public abstract class LantavoWindowViewModel : LantavoControlViewModel
+    {
+        private RelayCommand _closeCommand;
+
+        protected LantavoWindowViewModel( bool topMost )
+        {
+            TopMost = topMost;
+        }
+
+        /// <summary>
+        /// Asks the view to close the window. The argument is true when the close is to skip the
+        /// view's own work on closing (e.g. asking about unsaved edits).
+        /// </summary>
+        public event EventHandler<bool> CloseRequested;
+
+        public bool TopMost { get; }
+
+        /// <summary>
+        /// Runs RequestClose, e.g. for a Cancel button.
+        /// </summary>
+        public RelayCommand CloseCommand => _closeCommand ??= new RelayCommand( RequestClose );
+
+        /// <summary>
+        /// Asks the view to close the window; with CheckDirtyIssues set, not while a view model has
+        /// dirty issues.
+        /// </summary>
+        public void RequestClose()
+        {
+            if( !CheckDirtyIssues || !SendCheckDirtyIssuesMessage() )
+            {
+                CloseRequested?.Invoke( this, false );
+            }
+        }
+
+        /// <summary>
+        /// Asks the view to close the window at once, without any check.
+        /// </summary>
+        public void RequestCloseWithoutWork()
+        {
+            CloseRequested?.Invoke( this, true );
+        }
+    }
+}

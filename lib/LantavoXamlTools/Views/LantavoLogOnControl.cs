@@ -1,0 +1,45 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using De.Lantavo.Client.XamlTools.ViewModels;
+
+namespace De.Lantavo.Client.XamlTools.Views
+{
+    /// <summary>
+    /// User name, password and a log-on button over a LantavoLogOnViewModel (the DataContext);
+    /// a line tells when the log-on failed.
+    /// </summary>
+    public class LantavoLogOnControl : UserControl
+    {
+        private readonly PasswordBox _passwordBox = new PasswordBox { Margin = new Thickness( 0, 0, 0, 4 ) };
+
+        public LantavoLogOnControl()
+        {
+            var userName = new TextBox { Margin = new Thickness( 0, 0, 0, 4 ) };
+            userName.SetBinding( TextBox.TextProperty, new Binding( nameof( LantavoLogOnViewModel.UserName ) ) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged } );
+
+            _passwordBox.PasswordChanged += ( s, e ) =>
+            {
+                if( DataContext is LantavoLogOnViewModel viewModel )
+                {
+                    viewModel.Password = _passwordBox.Password;
+                }
+            };
+
+            var logOnButton = new Button { Content = "Log on", IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
+            logOnButton.SetBinding( Button.CommandProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnCommand ) ) );
+
+            var failed = new TextBlock { Text = "Log-on failed.", Foreground = System.Windows.Media.Brushes.Red };
+            failed.SetBinding( VisibilityProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnFailed ) ) { Converter = new BooleanToVisibilityConverter() } );
+
+            var panel = new StackPanel { Margin = new Thickness( 10 ), MinWidth = 200 };
+            panel.Children.Add( new TextBlock { Text = "User name" } );
+            panel.Children.Add( userName );
+            panel.Children.Add( new TextBlock { Text = "Password" } );
+            panel.Children.Add( _passwordBox );
+            panel.Children.Add( failed );
+            panel.Children.Add( logOnButton );
+            Content = panel;
+        }
+    }
+}
