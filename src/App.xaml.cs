@@ -9,9 +9,9 @@ using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Components;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
+using De.Lantavo.TrackSystem.ViewModel;
 using Ninject;
 
 namespace De.Lantavo.TrackSystem

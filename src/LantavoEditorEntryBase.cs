@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 
 using De.Lantavo.Common;
-using De.Lantavo.Common.Control;
 using De.Lantavo.Common.Model;
 
 using LantavoNewToolsPortable = De.Lantavo.Common.LantavoNewToolsPortable;

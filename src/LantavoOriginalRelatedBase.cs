@@ -2,7 +2,6 @@ using System.ComponentModel;
 
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Common.UI;
 
 using LantavoNewToolsPortable = De.Lantavo.Common.LantavoNewToolsPortable;
 using CallerMemberName = System.Runtime.CompilerServices.CallerMemberNameAttribute;

@@ -6,8 +6,6 @@ using System.ComponentModel;
 
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Common.UI;
-using De.Lantavo.Settings.Library;
 
 using LantavoNewToolsPortable = De.Lantavo.Common.LantavoNewToolsPortable;
 

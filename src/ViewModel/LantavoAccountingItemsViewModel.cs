@@ -1,7 +1,6 @@
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Components;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
 using System;

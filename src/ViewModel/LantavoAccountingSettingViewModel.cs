@@ -9,16 +9,10 @@ using CommunityToolkit.Mvvm.Input;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Export;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
 using Ninject;
 using De.Lantavo.Client.XamlTools.ViewModels;
-using De.Lantavo.Common.Jobs;
-using De.Lantavo.Common.Jobs.DataServices;
-using De.Lantavo.Common.Model.Restrictions;
-using De.Lantavo.Client.Common.ViewModel;
-using De.Lantavo.Client.XamlTools.Jobs;
 
 namespace De.Lantavo.TrackSystem.ViewModel
 {

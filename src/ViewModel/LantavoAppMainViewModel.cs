@@ -3,21 +3,13 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Client.Common.ViewModel;
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Jobs;
-using De.Lantavo.TrackSystem.Controllers;
-using De.Lantavo.TrackSystem.PluginContract;
 using Ninject;
 using System;
 using De.Lantavo.Client.XamlTools;
-using De.Lantavo.Client.XamlTools.Jobs;
-using De.Lantavo.Common.Export;
-using De.Lantavo.Common.Jobs.DataServices;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Common.Model.Restrictions;
 
 
 namespace De.Lantavo.TrackSystem.ViewModel

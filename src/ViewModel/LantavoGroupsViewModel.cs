@@ -32,7 +32,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
                         // ConfigureAwait(true) resumes on the UI thread, where the wait cursor is
                         // disposed and the busy flag is reset.
-                        var saveResults = await SaveEntriesAsync(false).ConfigureAwait(true);
+                        var saveResults = await SaveEntriesAsync(false, null).ConfigureAwait(true);
                         // A null result or any entry with Success false counts as a failed save;
                         // it is only traced, not shown to the user.
                         if(saveResults==null || saveResults.Any(x=>!x.Item2))
@@ -76,7 +76,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         {
             // Validation is skipped here because this runs on every IsEdited change and only
             // decides whether the save command may be used.
-            SaveEntriesCommandEnabled = CanSaveEntries(isValidationNeeded: false) && !_saveEntriesCommandBusy;
+            SaveEntriesCommandEnabled = CanSaveEntries(false, null) && !_saveEntriesCommandBusy;
         }
 
         public ObservableCollection<LantavoUiGroupRolePair> GroupRolePairs { get; } = new ObservableCollection<LantavoUiGroupRolePair>();
@@ -84,7 +84,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         public ObservableCollection<LantavoRole> AvailableRoles { get; } = new ObservableCollection<LantavoRole>();
 
         [Inject]
-        public LantavoGroupsViewModel(ILantavoUserAccountingController userAccountingController) : base(userAccountingController, showNotificationMessageOnSaveWarnings: false)
+        public LantavoGroupsViewModel(ILantavoUserAccountingController userAccountingController) : base(userAccountingController, isImportExportAllowed: false)
         {
             // The groups subscriptions are made before the first UpdateGroups call and the roles
             // ones before UpdateAvailableRoles. At construction AvailableRoles is still empty, so
@@ -109,7 +109,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
             return entry;
         }
 
-        protected override async System.Threading.Tasks.Task<IEnumerable<(int TableId, bool Success)>> AddOrUpdateOrDeleteItemsAsync(IEnumerable<LantavoUiGroupRolePair> itemsToBeSaved, IEnumerable<LantavoUiGroupRolePair> itemsToBeDeleted)
+        protected override async System.Threading.Tasks.Task<IEnumerable<(int Id, bool Saved)>> AddOrUpdateOrDeleteItemsAsync(IEnumerable<LantavoUiGroupRolePair> itemsToBeSaved, IEnumerable<LantavoUiGroupRolePair> itemsToBeDeleted)
         {
             List<(int TableId, bool Success)> result = new();
 
@@ -163,7 +163,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
             switch (propertyName)
             {
-                case nameof(EditableItem.IsEdited):
+                case nameof(ILantavoEditorEntry.IsEdited):
                     CalculateSaveEntriesCommandEnabled();
                     break;
                 default:
@@ -227,7 +227,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
             // bindings to them stay valid.
             GroupRolePairs.UpdateFrom(newItems, LantavoUiGroupRolePair.GroupNameComparer, (to, from) =>
             {
-                to.CopyContentFrom(from);
+                to.CopyContentFrom(from, LantavoFullPartialMode.Full);
             });
 
             // Lets the base editor rebuild its entries from the refreshed GroupRolePairs.

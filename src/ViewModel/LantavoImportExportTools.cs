@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Common;
+using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.TrackSystem.ViewModel
 {
@@ -13,19 +14,16 @@ namespace De.Lantavo.TrackSystem.ViewModel
         const char FIRST_SEPARATOR = ',';
         const char SECOND_SEPARATOR = ';';
 
-        public static bool TryImportFromCsv<TItem>(string path, out IReadOnlyList<TItem> items, out bool canceled, out bool warning,
-            Func<bool> cancelOperationCallback, Func<string, char, char, ILantavoUserAccountingController, Tuple<TItem, bool>> convertFromLine,
-            ILantavoUserAccountingController userAccountingController)
+        public static (bool Succeeded, IReadOnlyList<TItem> Items, bool Canceled, bool Warning) TryImportFromCsv<TItem>(string path,
+            Func<bool> cancelOperationCallback, Func<string, char, char, (TItem Item, bool Succeeded)> convertFromLine)
         {
             if (convertFromLine == null)
                 throw new ArgumentNullException("convertFromLine");
-            if (userAccountingController == null)
-                throw new ArgumentNullException("userAccountingController");
 
-            canceled = false;
+            var canceled = false;
             var error = false;
             var tmpItems = new List<TItem>();
-            warning = false;
+            var warning = false;
 
             LantavoTracer.TraceInfo("Try import from file '{0}'.", path);
             try
@@ -52,8 +50,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
                         {
                             // Each non-"sep=" line is passed to the converter with the current
                             // separator pair; Item1 is the parsed item (null means the line is
-                            // dropped) and Item2 flags a warning.
-                            Tuple<TItem, bool> parsed = convertFromLine(readLine, currentFirstSeparator, currentSecondSeparator, userAccountingController);
+                            // dropped) and a false Item2 flags a warning.
+                            (TItem Item, bool Succeeded) parsed = convertFromLine(readLine, currentFirstSeparator, currentSecondSeparator);
                             // Without a "sep=" header, a first line that fails to parse with ','
                             // is retried with the culture's list separator, which then stays in
                             // force for the rest of the file. The header line itself is never
@@ -62,12 +60,12 @@ namespace De.Lantavo.TrackSystem.ViewModel
                             {
                                 currentFirstSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
                                 currentSecondSeparator = GetOtherSeparator(currentFirstSeparator);
-                                parsed = convertFromLine(readLine, currentFirstSeparator, currentSecondSeparator, userAccountingController);
+                                parsed = convertFromLine(readLine, currentFirstSeparator, currentSecondSeparator);
                             }
                             if (parsed.Item1 != null)
                             {
                                 tmpItems.Add(parsed.Item1);
-                                warning = warning || parsed.Item2;
+                                warning = warning || !parsed.Item2;
                             }
                         }
 
@@ -94,19 +92,19 @@ namespace De.Lantavo.TrackSystem.ViewModel
             if (!result)
                 tmpItems = null;
 
-            items = tmpItems;
+            IReadOnlyList<TItem> items = tmpItems;
             LantavoTracer.TraceInfo("Try import from file '{0}' returns {1}. canceled = {2}. ({3} items)", path, result, canceled, items != null ? items.Count : 0);
 
-            return result;
+            return (result, items, canceled, warning);
         }
 
-        public static bool TryExportToCsv<TItem>(string path, IEnumerable<TItem> items, out bool canceled,
+        public static (bool Succeeded, bool Canceled) TryExportToCsv<TItem>(string path, IEnumerable<TItem> items,
             Func<bool> cancelOperationCallback, Func<TItem, char, char, string> convertToLine)
         {
             if (convertToLine == null)
                 throw new ArgumentNullException("convertToLine");
 
-            canceled = false;
+            var canceled = false;
             var error = false;
             // The items are materialised once so the count in the log matches what is written; a
             // null sequence exports just the header.
@@ -158,7 +156,95 @@ namespace De.Lantavo.TrackSystem.ViewModel
             }
             LantavoTracer.TraceInfo("Try export to file '{0}' returns {1}. canceled = {2}.", path, result, canceled);
 
-            return result;
+            return (result, canceled);
+        }
+
+        // Line forms (the second separator joins the names of a list):
+        //   accounting item: DisplayName, IsActive, Password
+        //   role:            DisplayName, IsActive, feature names
+        //   user:            DisplayName, IsActive, LastName, FirstName, Email, CardNumber, Language, role names, Password
+        // A line without a name, or with an IsActive that is no bool, is dropped; an empty password
+        // keeps the stored one; an unknown feature or role name is left out and marks a warning.
+
+        public static string ConvertAccountingItemToLine(LantavoAccountingItem item, char firstSeparator, char secondSeparator)
+        {
+            return string.Join(firstSeparator, item.DisplayName, item.IsActive, item.Password);
+        }
+
+        public static (LantavoAccountingItem, bool) ConvertAccountingItemFromLine(string line, char firstSeparator, char secondSeparator)
+        {
+            string[] fields = SplitLine(line, firstSeparator, 3, out bool isActive);
+            if (fields == null)
+                return (null, false);
+            return (new LantavoAccountingItem { DisplayName = fields[0], IsActive = isActive, Password = NullIfEmpty(fields[2]) }, true);
+        }
+
+        public static string ConvertRoleToLine(LantavoRole item, char firstSeparator, char secondSeparator)
+        {
+            return string.Join(firstSeparator, item.DisplayName, item.IsActive, string.Join(secondSeparator, item.Features.Select(x => x.DisplayName)));
+        }
+
+        public static (LantavoRole, bool) ConvertRoleFromLine(string line, char firstSeparator, char secondSeparator, Func<string, LantavoFeature> featureByName)
+        {
+            string[] fields = SplitLine(line, firstSeparator, 3, out bool isActive);
+            if (fields == null)
+                return (null, false);
+            var role = new LantavoRole { DisplayName = fields[0], IsActive = isActive };
+            bool succeeded = AddByName(role.Features, fields[2], secondSeparator, featureByName);
+            return (role, succeeded);
+        }
+
+        public static string ConvertUserToLine(LantavoUser item, char firstSeparator, char secondSeparator)
+        {
+            return string.Join(firstSeparator, item.DisplayName, item.IsActive, item.LastName, item.FirstName, item.Email, item.CardNumber, item.Language,
+                string.Join(secondSeparator, item.Roles.Select(x => x.DisplayName)), item.Password);
+        }
+
+        public static (LantavoUser, bool) ConvertUserFromLine(string line, char firstSeparator, char secondSeparator, Func<string, LantavoRole> roleByName)
+        {
+            string[] fields = SplitLine(line, firstSeparator, 9, out bool isActive);
+            if (fields == null)
+                return (null, false);
+            var user = new LantavoUser
+            {
+                DisplayName = fields[0], IsActive = isActive, LastName = fields[2], FirstName = fields[3], Email = fields[4],
+                CardNumber = fields[5], Language = NullIfEmpty(fields[6]), Password = NullIfEmpty(fields[8])
+            };
+            bool succeeded = AddByName(user.Roles, fields[7], secondSeparator, roleByName);
+            return (user, succeeded);
+        }
+
+        /// <summary>
+        /// The line's fields, padded with empty ones to count; null when the name is empty or
+        /// IsActive (second field, true when empty) is no bool.
+        /// </summary>
+        static string[] SplitLine(string line, char separator, int count, out bool isActive)
+        {
+            string[] fields = (line ?? "").Split(separator).Concat(Enumerable.Repeat("", count)).Take(count).Select(x => x.Trim()).ToArray();
+            isActive = true;
+            return fields[0].Length > 0 && (fields[1].Length == 0 || bool.TryParse(fields[1], out isActive)) ? fields : null;
+        }
+
+        static bool AddByName<T>(ICollection<T> target, string names, char separator, Func<string, T> byName) where T : class
+        {
+            bool succeeded = true;
+            foreach (string name in names.Split(separator, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                T found = byName(name);
+                if (found == null)
+                {
+                    LantavoTracer.TraceWarning("Unknown name '{0}' left out.", name);
+                    succeeded = false;
+                }
+                else
+                    target.Add(found);
+            }
+            return succeeded;
+        }
+
+        static string NullIfEmpty(string value)
+        {
+            return value.Length == 0 ? null : value;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ namespace De.Lantavo.TrackSystem.ViewModel
     using De.Lantavo.Client.XamlTools;
     using De.Lantavo.Client.XamlTools.ViewModels;
     using De.Lantavo.Common;
-    using De.Lantavo.Common.Components;
     using De.Lantavo.Common.Localization;
 
     /// <summary>

@@ -355,7 +355,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
       TItem result = default(TItem);
       if(item != null) {
         result = new TItem();
-        result.CopyContentFrom(item, LantavoFullPartialMode.full);
+        result.CopyContentFrom(item, LantavoFullPartialMode.Full);
       }
       return result;
     }

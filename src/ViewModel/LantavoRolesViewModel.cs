@@ -8,7 +8,6 @@ using Ninject;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common;
-using De.Lantavo.Common.Components;
 using De.Lantavo.Common.Localization;
 using De.Lantavo.Common.Model;
 
@@ -123,7 +122,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 		}
 
 		/// <inheritdoc />
-		protected override Task<IEnumerable<(int itemId, bool succeeded)>> AddOrUpdateOrDeleteItemsAsync(
+		protected override Task<IEnumerable<(int Id, bool Saved)>> AddOrUpdateOrDeleteItemsAsync(
 			IEnumerable<LantavoRole> itemsToBeSaved, IEnumerable<LantavoRole> itemsToBeDeleted)
 		{
 			try

@@ -15,7 +15,6 @@ using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.CardReader;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common.Localization;
-using De.Lantavo.Common.Components;
 
 namespace De.Lantavo.TrackSystem.ViewModel
 {
@@ -242,7 +241,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
     }
 
     /// <inheritdoc />
-    protected override (LantavoUser item, bool) ConvertFromLine(string line, char firstSeparator, char secondSeparator)
+    protected override (LantavoUser Item, bool Succeeded) ConvertFromLine(string line, char firstSeparator, char secondSeparator)
     {
       // Roles named in an imported line are resolved by exact DisplayName match against all
       // controller roles, including ones hidden from AvailableRoles. An unknown name resolves to

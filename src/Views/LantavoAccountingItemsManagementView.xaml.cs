@@ -1,4 +1,3 @@
-using De.Lantavo.Client.Common.ViewModels;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common;

@@ -1,4 +1,3 @@
-using De.Lantavo.Client.Common.ViewModels;
 using System.Windows;
 using De.Lantavo.Client.Common.Views;
 

@@ -1,9 +1,7 @@
-using De.Lantavo.Client.Common.ViewModels;
 using De.Lantavo.Client.Common.Views;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.Views;
 using De.Lantavo.Common;
-using Infragistics.Windows.Controls;
 using Infragistics.Windows.DataPresenter;
 using System;
 using System.Windows;

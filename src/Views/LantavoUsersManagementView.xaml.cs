@@ -3,7 +3,6 @@ using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Client.XamlTools.ViewHelpers;
 using De.Lantavo.Client.XamlTools.Views;
 using De.Lantavo.Common;
-using De.Lantavo.Common.ExceptionsPortable;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Server;
+using Microsoft.AspNetCore.Builder;
+using Ninject;
+using Xunit;
+
+namespace De.Lantavo.TrackSystem.Tests
+{
+    /// <summary>
+    /// The jobs share the program's one locator (its kernel is static), so they run alone, in one
+    /// collection, against one server stand-in.
+    /// </summary>
+    [CollectionDefinition( "Jobs", DisableParallelization = true )]
+    public class LantavoJobCollection : ICollectionFixture<LantavoJobFixture>
+    {
+    }
+
+    /// <summary>
+    /// Starts the server stand-in on 127.0.0.1 with a free port, initializes the locator as App
+    /// does, points the active connection at the server and logs on as the seeded Administrator.
+    /// </summary>
+    public sealed class LantavoJobFixture : IAsyncLifetime
+    {
+        private WebApplication _app;
+
+        public IKernel Kernel => LantavoTrackViewModelLocator.Kernel;
+
+        public ILantavoUserAccountingController UserAccountingController => Kernel.Get<ILantavoUserAccountingController>();
+
+        public LantavoTrackClientSetting ClientSetting => Kernel.Get<ILantavoClientSettingController<LantavoTrackClientSetting>>().ClientSetting;
+
+        public async Task InitializeAsync()
+        {
+            Environment.SetEnvironmentVariable( "XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName );
+            _app = LantavoServer.Create( "--urls", "http://127.0.0.1:0" );
+            await _app.StartAsync();
+            LantavoTrackViewModelLocator.Initialize();
+            ClientSetting.ConnectionSettings.Add( new LantavoClientConnectionSetting { DisplayName = "Test", ServerHost = new Uri( _app.Urls.First() ).Authority } );
+            ClientSetting.SetActiveConnectionSetting( "Test" );
+            await Kernel.Get<ILantavoConnectionController>().ConnectionFinalizationTask.WaitAsync( TimeSpan.FromSeconds( 10 ) );
+            Assert.True( await UserAccountingController.TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
+        }
+
+        public async Task DisposeAsync()
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+    }
+}
