@@ -551,10 +551,10 @@ namespace De.Lantavo.TrackSystem.ViewModel
 				// deletions from what is missing.
 				settingItem.DomainAttributeToPropertyDictionaryIsValid = true;
 
-				result = await UserAccountingController.UpdateSettingAsync(settingItem).ConfigureAwait(true);
 				// This flag tells the next DomainSettingsUpdated event to clear the edited
 				// password after this save.
 				_itemChanged = true;
+				result = await UserAccountingController.UpdateSettingAsync(settingItem).ConfigureAwait(true);
 			}
 			else
 			{

@@ -24,7 +24,7 @@ namespace De.Lantavo.TrackSystem.Views
 		private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
 		{
 			// Hands the link to the shell, which opens it with its default handler.
-			Process.Start(e.Uri.ToString());
+			Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
 		}
 
 		private void okButton_Click(object sender, RoutedEventArgs e)

@@ -55,6 +55,7 @@ namespace De.Lantavo.Server
 
             var api = app.MapGroup( "/api" ).AddEndpointFilter( async ( context, next ) =>
                 state.HasSession( context.HttpContext.Request.Headers.Authorization ) ? await next( context ) : Results.Unauthorized() );
+            api.MapPost( "/logoff", ( HttpRequest request ) => state.EndSession( request.Headers.Authorization ) );
             api.MapGet( "/features", state.GetFeatures );
             api.MapGet( "/roles", state.GetRoles );
             api.MapPost( "/roles", state.SaveRoles );

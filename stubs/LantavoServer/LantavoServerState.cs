@@ -82,6 +82,8 @@ namespace De.Lantavo.Server
             }
         }
 
+        public bool EndSession( string authorization ) => Locked( () => _sessions.Remove( AuthenticationHeaderValue.Parse( authorization ).Parameter ) );
+
         public List<LantavoFeature> GetFeatures() => Locked( () => Clone( Features ) );
 
         public List<LantavoRole> GetRoles() => Locked( () => Clone( Roles ) );

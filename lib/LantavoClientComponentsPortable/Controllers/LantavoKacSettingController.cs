@@ -69,12 +69,15 @@ namespace LantavoClientComponentsPortable.Controllers
         }
 
         /// <summary>
-        /// DomainInformation is reloaded before the answer returns.
+        /// After a change DomainInformation is reloaded before the answer returns.
         /// </summary>
         private bool ChangeDomain( string path, LantavoSecureUserSetting user )
         {
             var result = _connection.Send<bool>( HttpMethod.Post, path, user );
-            DomainInformation = _connection.Send<LantavoDomainInformation>( HttpMethod.Get, "api/domaininformation" );
+            if( result )
+            {
+                DomainInformation = _connection.Send<LantavoDomainInformation>( HttpMethod.Get, "api/domaininformation" );
+            }
             return result;
         }
 

@@ -25,6 +25,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             _userAccountingController = userAccountingController ?? throw new ArgumentNullException( nameof( userAccountingController ) );
             _userAccountingController.PropertyChanged += UserAccountingController_PropertyChanged;
             LogOnCommand = new AsyncRelayCommand( LogOnAsync, () => !string.IsNullOrWhiteSpace( UserName ) );
+            LogOffCommand = new AsyncRelayCommand( _userAccountingController.LogOffAsync );
         }
 
         /// <summary>
@@ -107,6 +108,11 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         public bool DoSendCheckDirtyIssuesMessage { get; set; }
 
         public AsyncRelayCommand LogOnCommand { get; }
+
+        /// <summary>
+        /// Ends the session of the authenticated user.
+        /// </summary>
+        public AsyncRelayCommand LogOffCommand { get; }
 
         public override void Cleanup()
         {
