@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Data;
 using De.Lantavo.Client.XamlTools.Views;
+using De.Lantavo.Common.Localization;
 
 namespace De.Lantavo.Client.Common.Views
 {
@@ -13,7 +14,7 @@ namespace De.Lantavo.Client.Common.Views
     {
         public LantavoUserLogOnWindow()
         {
-            Title = "Log on";
+            Title = LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey( "_Control_LogOn" );
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;

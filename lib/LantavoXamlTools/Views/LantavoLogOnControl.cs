@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using De.Lantavo.Client.XamlTools.ViewModels;
+using De.Lantavo.Common.Localization;
 
 namespace De.Lantavo.Client.XamlTools.Views
 {
@@ -26,20 +27,25 @@ namespace De.Lantavo.Client.XamlTools.Views
                 }
             };
 
-            var logOnButton = new Button { Content = "Log on", IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
+            var logOnButton = new Button { Content = Text( "_Control_LogOn" ), IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
             logOnButton.SetBinding( Button.CommandProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnCommand ) ) );
 
-            var failed = new TextBlock { Text = "Log-on failed.", Foreground = System.Windows.Media.Brushes.Red };
+            var failed = new TextBlock { Text = Text( "_Control_LogOnFailed" ), Foreground = System.Windows.Media.Brushes.Red };
             failed.SetBinding( VisibilityProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnFailed ) ) { Converter = new BooleanToVisibilityConverter() } );
 
             var panel = new StackPanel { Margin = new Thickness( 10 ), MinWidth = 200 };
-            panel.Children.Add( new TextBlock { Text = "User name" } );
+            panel.Children.Add( new TextBlock { Text = Text( "_Control_UserName" ) } );
             panel.Children.Add( userName );
-            panel.Children.Add( new TextBlock { Text = "Password" } );
+            panel.Children.Add( new TextBlock { Text = Text( "_Control_Password" ) } );
             panel.Children.Add( _passwordBox );
             panel.Children.Add( failed );
             panel.Children.Add( logOnButton );
             Content = panel;
+        }
+
+        private static string Text( string key )
+        {
+            return LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey( key );
         }
     }
 }
