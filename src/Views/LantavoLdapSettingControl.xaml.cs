@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using De.Lantavo.Client.XamlTools.ViewHelpers;
 using De.Lantavo.Client.XamlTools.Views;
+using De.Lantavo.TrackSystem.ViewModel;
 
 namespace De.Lantavo.TrackSystem.Views
 {
@@ -22,6 +23,14 @@ namespace De.Lantavo.TrackSystem.Views
         private void LdapRoleMappingButton_Click(object sender, RoutedEventArgs e)
         {
             LantavoWindowSingleton<LantavoLdapRoleMappingWindow>.CreateOrActivateOwnedByMainWindow();
+        }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so its text is pushed into the edited setting.
+        /// </summary>
+        private void PbPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LantavoDomainSettingViewModel)DataContext).EditorEntry.Item.DomainPassword = pbPassword.Password;
         }
     }
 }

@@ -11,7 +11,8 @@ namespace Infragistics.Windows.DataPresenter
     public enum BindingType
     {
         UseNameBinding,
-        UseAlternateBinding
+        UseAlternateBinding,
+        Unbound
     }
 
     public enum CellClickAction
@@ -78,7 +79,7 @@ namespace Infragistics.Windows.DataPresenter
 
     /// <summary>
     /// A column: Name is the data item's property path it shows, unless BindingType asks for
-    /// the path of AlternateBinding. Its cells show the value as text.
+    /// the path of AlternateBinding, or is Unbound. Its cells show the value as text.
     /// </summary>
     public class Field : DependencyObject
     {
@@ -118,7 +119,7 @@ namespace Infragistics.Windows.DataPresenter
         internal Binding CreateBinding( object dataItem )
         {
             var path = BindingType == BindingType.UseAlternateBinding && AlternateBinding is Binding alternate ? alternate.Path.Path : Name;
-            if( string.IsNullOrEmpty( path ) )
+            if( string.IsNullOrEmpty( path ) || BindingType == BindingType.Unbound )
                 return null;
             var writable = AllowEditResolved && IsWritable( dataItem, path );
             return new Binding( "DataItem." + path ) { Mode = writable ? BindingMode.TwoWay : BindingMode.OneWay };

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
+using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.Common.Localization;
 using Xunit;
 
@@ -42,6 +43,14 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.Equal( "Roles", Culture.GetLocalizedStringOrDisplayName( "_EditorString_Roles", "Shown" ) );
             Assert.Equal( "Shown", Culture.GetLocalizedStringOrDisplayName( "No.Such.Key", "Shown" ) );
             Assert.Equal( "Shown", Culture.GetLocalizedStringOrDisplayName( null, "Shown" ) );
+        }
+
+        [Fact]
+        public void SelectedCulture_SwitchesByTheKeyTheViewHandsBack()
+        {
+            var preference = new LantavoCulturePreference();
+            preference.SelectedCulture = new KeyValuePair<string, string>( "de-DE", null );
+            Assert.Equal( new KeyValuePair<string, string>( "de-DE", "Deutsch" ), preference.SelectedCulture );
         }
 
         [Fact]

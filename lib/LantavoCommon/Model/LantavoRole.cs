@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
+using De.Lantavo.Common.Localization;
 
 namespace De.Lantavo.Common.Model
 {
@@ -41,6 +44,19 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
+        /// The features as the roles view shows them: each feature with its name in the current
+        /// culture as Value. Changes with Features.
+        /// </summary>
+        public IList<KeyValuePair<LantavoFeature, string>> FeaturesDisplay
+        {
+            get
+            {
+                var culture = LantavoLocalization.CurrentCulture.Culture;
+                return Features.Select( f => new KeyValuePair<LantavoFeature, string>( f, culture.GetLocalizedStringOrDisplayName( f.LocalizationKey, f.DisplayName ) ) ).ToList();
+            }
+        }
+
+        /// <summary>
         /// Full copies all; Partial leaves out Id, LocalizationKey and AllowRename, which only the
         /// server sets.
         /// </summary>
@@ -74,6 +90,7 @@ namespace De.Lantavo.Common.Model
         private void Features_CollectionChanged( object sender, NotifyCollectionChangedEventArgs e )
         {
             OnPropertyChanged( nameof( Features ) );
+            OnPropertyChanged( nameof( FeaturesDisplay ) );
         }
     }
 }

@@ -9,6 +9,8 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
     /// </summary>
     public abstract class LantavoWindowViewModel : LantavoControlViewModel
     {
+        private static readonly LantavoPreferences SharedPreferences = new LantavoPreferences();
+
         private RelayCommand _closeCommand;
 
         protected LantavoWindowViewModel( bool topMost )
@@ -23,6 +25,11 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         public event EventHandler<bool> CloseRequested;
 
         public bool TopMost { get; }
+
+        /// <summary>
+        /// The user's preferences; one instance shared by all windows.
+        /// </summary>
+        public LantavoPreferences Preferences => SharedPreferences;
 
         /// <summary>
         /// Runs RequestClose, e.g. for a Cancel button.
