@@ -10,12 +10,16 @@ namespace De.Lantavo.Client.Common.Converter
 {
     /// <summary>
     /// A collection of enum values → pairs of value (Key) and its text in the current culture
-    /// (Value); other items keep their text. Not convertible back.
+    /// (Value); other items keep their text. A single enum value → its text. Not convertible back.
     /// </summary>
     public class LantavoLocalizedEnumCollectionUpdateConverter : IValueConverter
     {
         public object Convert( object value, Type targetType, object parameter, CultureInfo culture )
         {
+            if( value is Enum single )
+            {
+                return LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForEnum( single, LantavoLocalizationPurpose.Display, LantavoLocalizationContext.None );
+            }
             if( value is not IEnumerable items || value is string )
             {
                 return value;

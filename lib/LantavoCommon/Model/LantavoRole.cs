@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Text.Json.Serialization;
 using De.Lantavo.Common.Localization;
 
 namespace De.Lantavo.Common.Model
@@ -47,6 +48,7 @@ namespace De.Lantavo.Common.Model
         /// The features as the roles view shows them: each feature with its name in the current
         /// culture as Value. Changes with Features.
         /// </summary>
+        [JsonIgnore]
         public IList<KeyValuePair<LantavoFeature, string>> FeaturesDisplay
         {
             get
