@@ -12,7 +12,8 @@ namespace De.Lantavo.CardReader
 {
     /// <summary>
     /// Card reader provider over PC/SC: winscard.dll on Windows, libpcsclite.so.1 on Linux. Card ids
-    /// and MIFARE Classic 1K data are read with the readers' pseudo-APDUs and given as hex text.
+    /// and MIFARE Classic 1K data are read with the readers' pseudo-APDUs; ids are given as hex
+    /// text, data as text.
     /// </summary>
     public class LantavoWinScardReaderProvider : ILantavoCardReaderProvider
     {

@@ -122,9 +122,7 @@ namespace De.Lantavo.Server
             {
                 target.IsLocal = target.AllowRename = target.AllowChangeRoles = true;
             }
-            var password = user.Password ?? target.Password;
-            target.CopyContentFrom( user, LantavoFullPartialMode.Partial );
-            target.Password = password;
+            CopyKeepingPassword( target, user );
             ResolveRoles( target );
         } ) );
 
@@ -136,12 +134,7 @@ namespace De.Lantavo.Server
         } ) );
 
         public List<(int, bool)> SaveAccountingItems( int tagId, List<LantavoAccountingItem> items ) => Locked( () =>
-            Save( Field( tagId ).Items, items, x => true, ( target, item, isNew ) =>
-            {
-                var password = item.Password ?? target.Password;
-                target.CopyContentFrom( item, LantavoFullPartialMode.Partial );
-                target.Password = password;
-            } ) );
+            Save( Field( tagId ).Items, items, x => true, ( target, item, isNew ) => CopyKeepingPassword( target, item ) ) );
 
         public List<(int, bool)> DeleteUsers( List<int> ids ) => Locked( () => Delete( Users, ids ) );
 
@@ -294,6 +287,17 @@ namespace De.Lantavo.Server
                 results.Add( (item.Id, saved) );
             }
             return results;
+        }
+
+        /// <summary>
+        /// Copies what an editor can change; a null password keeps the stored one.
+        /// </summary>
+        private static void CopyKeepingPassword<T>( T target, T item )
+            where T : LantavoPasswordAccountingBase, ILantavoManipulateContent<T, LantavoFullPartialMode>
+        {
+            var password = item.Password ?? target.Password;
+            target.CopyContentFrom( item, LantavoFullPartialMode.Partial );
+            target.Password = password;
         }
 
         private static List<(int, bool)> Delete<T>( IList<T> list, List<int> ids )

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using De.Lantavo.Client.XamlTools.ViewModels;
 
@@ -27,7 +28,7 @@ namespace De.Lantavo.Client.Common.Views
             }
         }
 
-        private void ViewModel_CloseRequested( object sender, bool withoutWork )
+        private void ViewModel_CloseRequested( object sender, EventArgs e )
         {
             Close();
         }

@@ -74,21 +74,12 @@ namespace De.Lantavo.Common.Model
         /// <summary>
         /// Takes over a list reloaded from the server, matched by Id: known items get the new
         /// content (so editors tracking them see the change), vanished ones are removed, new ones
-        /// added. Then raises ItemsUpdatedSuccessfully and ActiveItemsUpdatedSuccessfully.
+        /// added, in the reloaded order. Then raises ItemsUpdatedSuccessfully and
+        /// ActiveItemsUpdatedSuccessfully.
         /// </summary>
         public void UpdateItems( IEnumerable<LantavoAccountingItem> items )
         {
-            var reloaded = items.ToArray();
-            foreach( var gone in Items.Where( x => reloaded.All( r => r.Id != x.Id ) ).ToArray() )
-                Items.Remove( gone );
-            foreach( var item in reloaded )
-            {
-                var known = Items.FirstOrDefault( x => x.Id == item.Id );
-                if( known != null )
-                    known.CopyContentFrom( item, LantavoFullPartialMode.Full );
-                else
-                    Items.Add( item );
-            }
+            Items.UpdateFrom( items, new LantavoTransformationComparer<LantavoAccountingItem, int>( x => x.Id ), ( to, from ) => to.CopyContentFrom( from, LantavoFullPartialMode.Full ) );
             ItemsUpdatedSuccessfully?.Invoke( this, EventArgs.Empty );
             ActiveItemsUpdatedSuccessfully?.Invoke( this, EventArgs.Empty );
         }

@@ -19,10 +19,9 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         /// <summary>
-        /// Asks the view to close the window. The argument is true when the close is to skip the
-        /// view's own work on closing (e.g. asking about unsaved edits).
+        /// Asks the view to close the window.
         /// </summary>
-        public event EventHandler<bool> CloseRequested;
+        public event EventHandler CloseRequested;
 
         public bool TopMost { get; }
 
@@ -44,7 +43,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         {
             if( !CheckDirtyIssues || !SendCheckDirtyIssuesMessage() )
             {
-                CloseRequested?.Invoke( this, false );
+                CloseRequested?.Invoke( this, EventArgs.Empty );
             }
         }
 
@@ -53,7 +52,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         /// </summary>
         public void RequestCloseWithoutWork()
         {
-            CloseRequested?.Invoke( this, true );
+            CloseRequested?.Invoke( this, EventArgs.Empty );
         }
     }
 }
