@@ -24,7 +24,11 @@ namespace LantavoClientComponentsPortable.Controllers
         public LantavoKacSettingController( ILantavoConnectionController connectionController )
         {
             _connection = (LantavoConnectionController)connectionController;
-            _connection.AddSessionLoader( LoadAsync );
+            _connection.AddSessionLoader( async () =>
+            {
+                await LoadSettingAsync();
+                DomainInformation = await _connection.SendAsync<LantavoDomainInformation>( HttpMethod.Get, "api/domaininformation" );
+            } );
         }
 
         public LantavoSetting Setting { get; } = new LantavoSetting();
@@ -44,12 +48,13 @@ namespace LantavoClientComponentsPortable.Controllers
         }
 
         /// <summary>
-        /// Replaces the server's card reader setting (Full is the only merge mode), then reloads.
+        /// Replaces the server's card reader setting (Full is the only merge mode), then reloads the
+        /// setting.
         /// </summary>
         public async Task<bool> UpdateCardReaderSettingAsync( LantavoCardReaderSetting setting, LantavoCardReaderSettingMergeMode mode )
         {
             var result = await _connection.SendAsync<bool>( HttpMethod.Put, "api/setting/cardreader", setting );
-            await LoadAsync();
+            await LoadSettingAsync();
             return result;
         }
 
@@ -81,7 +86,7 @@ namespace LantavoClientComponentsPortable.Controllers
             return result;
         }
 
-        private async Task LoadAsync()
+        private async Task LoadSettingAsync()
         {
             var loaded = await _connection.SendAsync<LantavoSetting>( HttpMethod.Get, "api/setting" );
             var from = loaded.CardReaderSetting;
@@ -97,7 +102,6 @@ namespace LantavoClientComponentsPortable.Controllers
             to.CardKeyMode = from.CardKeyMode;
             to.AvailableCardReaders.ClearAndAdd( from.AvailableCardReaders );
             Setting.RoleToForceSubmitPaused = loaded.RoleToForceSubmitPaused;
-            DomainInformation = await _connection.SendAsync<LantavoDomainInformation>( HttpMethod.Get, "api/domaininformation" );
         }
     }
 }
