@@ -6,6 +6,8 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
+using De.Lantavo.Client.XamlTools;
 
 namespace De.Lantavo.Client.Common.Views
 {
@@ -99,6 +101,9 @@ namespace De.Lantavo.Client.Common.Views
                 Shutdown( (int)ExitCode.Error );
                 return;
             }
+
+            // The wait cursor shows while a LantavoWaitCurser scope is open.
+            LantavoWaitCurser.BusyChanged += ( sender, args ) => Dispatcher.InvokeAsync( () => Mouse.OverrideCursor = LantavoWaitCurser.IsBusy ? Cursors.Wait : null );
 
             var exitCode = await HandleStartupAsync();
 
