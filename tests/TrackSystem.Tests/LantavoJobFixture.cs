@@ -1,11 +1,7 @@
 using System;
-using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
-using De.Lantavo.Server;
-using Microsoft.AspNetCore.Builder;
 using Ninject;
 using Xunit;
 
@@ -26,7 +22,7 @@ namespace De.Lantavo.TrackSystem.Tests
     /// </summary>
     public sealed class LantavoJobFixture : IAsyncLifetime
     {
-        private WebApplication _app;
+        private readonly LantavoTestServer _server = new LantavoTestServer();
 
         public IKernel Kernel => LantavoTrackViewModelLocator.Kernel;
 
@@ -36,20 +32,14 @@ namespace De.Lantavo.TrackSystem.Tests
 
         public async Task InitializeAsync()
         {
-            Environment.SetEnvironmentVariable( "XDG_CONFIG_HOME", Directory.CreateTempSubdirectory().FullName );
-            _app = LantavoServer.Create( "--urls", "http://127.0.0.1:0" );
-            await _app.StartAsync();
+            await _server.InitializeAsync();
             LantavoTrackViewModelLocator.Initialize();
-            ClientSetting.ConnectionSettings.Add( new LantavoClientConnectionSetting { DisplayName = "Test", ServerHost = new Uri( _app.Urls.First() ).Authority } );
+            ClientSetting.ConnectionSettings.Add( new LantavoClientConnectionSetting { DisplayName = "Test", ServerHost = _server.Host } );
             ClientSetting.SetActiveConnectionSetting( "Test" );
             await Kernel.Get<ILantavoConnectionController>().ConnectionFinalizationTask.WaitAsync( TimeSpan.FromSeconds( 10 ) );
             Assert.True( await UserAccountingController.TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
         }
 
-        public async Task DisposeAsync()
-        {
-            await _app.StopAsync();
-            await _app.DisposeAsync();
-        }
+        public Task DisposeAsync() => _server.DisposeAsync();
     }
 }
