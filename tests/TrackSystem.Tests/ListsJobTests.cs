@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Common;
 using Xunit;
+using static De.Lantavo.TrackSystem.Tests.UsersJobTests;
 
 namespace De.Lantavo.TrackSystem.Tests
 {
@@ -22,13 +23,6 @@ namespace De.Lantavo.TrackSystem.Tests
         }
 
         private static string UniqueName( string prefix ) => prefix + " " + Guid.NewGuid().ToString( "N" ).Substring( 0, 6 );
-
-        private static async Task Until( Func<bool> condition )
-        {
-            for( var i = 0; i < 100 && !condition(); i++ )
-                await Task.Delay( 50 );
-            Assert.True( condition() );
-        }
 
         [Fact]
         public async Task RolesJob_CreateWithFeatures_ChangeFeatures_Delete()

@@ -17,6 +17,7 @@ using De.Lantavo.TrackSystem.ViewModel;
 using LantavoClientComponentsPortable.Controllers;
 using Ninject;
 using Xunit;
+using static De.Lantavo.TrackSystem.Tests.UsersJobTests;
 
 namespace De.Lantavo.TrackSystem.Tests
 {
@@ -31,15 +32,6 @@ namespace De.Lantavo.TrackSystem.Tests
         }
 
         private ILantavoUserAccountingController Accounting => _fixture.UserAccountingController;
-
-        private static async Task Until( Func<bool> condition )
-        {
-            for( int i = 0; i < 200 && !condition(); i++ )
-            {
-                await Task.Delay( 50 );
-            }
-            Assert.True( condition() );
-        }
 
         private async Task LogOnAdministrator()
         {
