@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using De.Lantavo.Common;
+using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.CardReader
 {
@@ -15,7 +15,7 @@ namespace De.Lantavo.CardReader
     /// and MIFARE Classic 1K data are read with the readers' pseudo-APDUs; ids are given as hex
     /// text, data as text.
     /// </summary>
-    public class LantavoWinScardReaderProvider : ILantavoCardReaderProvider
+    public class LantavoWinScardReaderProvider : LantavoModelBase, ILantavoCardReaderProvider
     {
         private const string WinScard = "winscard";
         private const int Success = 0;
@@ -42,8 +42,6 @@ namespace De.Lantavo.CardReader
             NativeLibrary.SetDllImportResolver( typeof( LantavoWinScardReaderProvider ).Assembly, ( name, assembly, path ) => name == WinScard ? Library : 0 );
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         public event EventHandler<CardFoundEventArgs> CardFound;
 
         public List<string> AvailableReaders => _availableReaders;
@@ -61,10 +59,10 @@ namespace De.Lantavo.CardReader
             _watch?.Cancel();
             _watchTask?.Wait( 2000 );
             var readers = Use( ListReaders ) ?? new List<string>();
-            Set( ref _availableReaders, readers.SequenceEqual( _availableReaders ) ? _availableReaders : readers, nameof( AvailableReaders ) );
-            Set( ref _currentReader, readers.Contains( readerName ) ? readerName
+            SetField( ref _availableReaders, readers.SequenceEqual( _availableReaders ) ? _availableReaders : readers, nameof( AvailableReaders ) );
+            SetField( ref _currentReader, readers.Contains( readerName ) ? readerName
                 : readerName == null ? readers.FirstOrDefault( HasCard ) ?? readers.FirstOrDefault() : null, nameof( CurrentReader ) );
-            Set( ref _cardReaderOnline, CurrentReader != null, nameof( CardReaderOnline ) );
+            SetField( ref _cardReaderOnline, CurrentReader != null, nameof( CardReaderOnline ) );
             if ( CurrentReader != null )
             {
                 var reader = CurrentReader;
@@ -107,15 +105,6 @@ namespace De.Lantavo.CardReader
             } ) );
         }
 
-        private void Set<T>( ref T field, T value, string propertyName )
-        {
-            if ( !EqualityComparer<T>.Default.Equals( field, value ) )
-            {
-                field = value;
-                PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( propertyName ) );
-            }
-        }
-
         /// <summary>
         /// Raises CardFound when a card appears; a new context after an error outlives a restarted service.
         /// </summary>
@@ -129,7 +118,7 @@ namespace De.Lantavo.CardReader
                 {
                     while ( !token.IsCancellationRequested && GetStatus( context, reader, ref state, 250 ) is Success or Timeout )
                     {
-                        Set( ref _cardReaderOnline, ( state & StateUnknownOrUnavailable ) == 0, nameof( CardReaderOnline ) );
+                        SetField( ref _cardReaderOnline, ( state & StateUnknownOrUnavailable ) == 0, nameof( CardReaderOnline ) );
                         // The upper 16 bits count the card events, so a card swapped between two waits is new too.
                         if ( ( state & StatePresent ) != 0 && ( ( last & StatePresent ) == 0 || state >> 16 != last >> 16 )
                             && ReadCurrentCardId() is string id )
@@ -140,7 +129,7 @@ namespace De.Lantavo.CardReader
                     }
                     return true;
                 } );
-                Set( ref _cardReaderOnline, false, nameof( CardReaderOnline ) );
+                SetField( ref _cardReaderOnline, false, nameof( CardReaderOnline ) );
                 token.WaitHandle.WaitOne( 1000 );
             }
         }

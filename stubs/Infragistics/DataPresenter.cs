@@ -116,7 +116,7 @@ namespace Infragistics.Windows.DataPresenter
             if( DataSource is INotifyCollectionChanged newSource )
                 newSource.CollectionChanged += DataSource_CollectionChanged;
             if( IsInitialized )
-                Rebuild();
+                ReplaceRecords();
         }
 
         private void DataSource_CollectionChanged( object sender, NotifyCollectionChangedEventArgs e )
@@ -129,8 +129,9 @@ namespace Infragistics.Windows.DataPresenter
                 return;
             }
             var index = e.NewStartingIndex;
+            var fields = Fields;
             foreach( var item in e.NewItems )
-                Records.Insert( index++, new DataRecord( this, item, Fields ) );
+                Records.Insert( index++, new DataRecord( this, item, fields ) );
         }
 
         /// <summary>

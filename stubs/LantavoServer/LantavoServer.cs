@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
-using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
+using LantavoClientComponentsPortable.Controllers;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -41,8 +41,11 @@ namespace De.Lantavo.Server
             builder.Logging.AddFilter( "Microsoft.AspNetCore", LogLevel.Warning );
             builder.Services.ConfigureHttpJsonOptions( options =>
             {
-                options.SerializerOptions.IncludeFields = true;
-                options.SerializerOptions.Converters.Add( new JsonStringEnumConverter() );
+                options.SerializerOptions.IncludeFields = LantavoConnectionController.JsonOptions.IncludeFields;
+                foreach( var converter in LantavoConnectionController.JsonOptions.Converters )
+                {
+                    options.SerializerOptions.Converters.Add( converter );
+                }
             } );
             var app = builder.Build();
             var state = LantavoServerState.Load( Path.Combine( AppContext.BaseDirectory, "LantavoServerSeed.json" ) );

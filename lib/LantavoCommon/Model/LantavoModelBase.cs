@@ -64,11 +64,8 @@ namespace De.Lantavo.Common.Model
         /// </summary>
         protected static void CopyElements<T, TKey>( ObservableCollection<T> target, ICollection<T> source, Func<T, TKey> key )
         {
-            if( SameKeys( target, source, key ) )
-                return;
-            target.Clear();
-            foreach( var element in source )
-                target.Add( element );
+            if( !SameKeys( target, source, key ) )
+                target.ClearAndAdd( source );
         }
     }
 }

@@ -18,7 +18,6 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         private string _userName;
         private string _password;
         private bool _logOnFailed;
-        private bool _windowsIdentityMode;
 
         public LantavoLogOnViewModel( ILantavoUserAccountingController userAccountingController )
         {
@@ -85,27 +84,20 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         public bool IsLoggedOn => _userAccountingController.Authentication != null;
 
         /// <summary>
-        /// True: the view offers the log-on of the current Windows user instead of the name and
-        /// password fields.
+        /// Whether the log-on of the current Windows user is wanted; the log-on control offers name
+        /// and password only, so nothing reads it.
         /// </summary>
-        public bool WindowsIdentityMode
-        {
-            get { return _windowsIdentityMode; }
-            set
-            {
-                if( _windowsIdentityMode != value )
-                {
-                    _windowsIdentityMode = value;
-                    OnPropertyChanged();
-                }
-            }
-        }
+        public bool WindowsIdentityMode { get; set; }
 
         /// <summary>
         /// True: a log-on is refused while a view model has dirty issues (unsaved edits that the
         /// new session's data would replace).
         /// </summary>
-        public bool DoSendCheckDirtyIssuesMessage { get; set; }
+        public bool DoSendCheckDirtyIssuesMessage
+        {
+            get { return CheckDirtyIssues; }
+            set { CheckDirtyIssues = value; }
+        }
 
         public AsyncRelayCommand LogOnCommand { get; }
 
@@ -122,7 +114,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
 
         private async Task LogOnAsync()
         {
-            if( DoSendCheckDirtyIssuesMessage && SendCheckDirtyIssuesMessage() )
+            if( CheckDirtyIssues && SendCheckDirtyIssuesMessage() )
             {
                 return;
             }

@@ -43,7 +43,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         {
             if( !CheckDirtyIssues || !SendCheckDirtyIssuesMessage() )
             {
-                CloseRequested?.Invoke( this, EventArgs.Empty );
+                RequestCloseWithoutWork();
             }
         }
 
