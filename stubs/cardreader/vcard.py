@@ -38,7 +38,7 @@ class Card:
             return OK
         if ins == 0x86 and len(data) == 5:
             block, key_type, slot = data[1] << 8 | data[2], data[3], data[4]
-            if block < 64 and self.loaded.get(slot) == self.keys.get(key_type):
+            if block < 64 and key_type in self.keys and self.loaded.get(slot) == self.keys[key_type]:
                 self.sector = block // 4
                 return OK
             self.sector = None

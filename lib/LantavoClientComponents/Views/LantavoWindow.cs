@@ -28,6 +28,18 @@ namespace De.Lantavo.Client.Common.Views
             }
         }
 
+        /// <summary>
+        /// A closed window no longer listens to its view model, which may outlive it.
+        /// </summary>
+        protected override void OnClosed( EventArgs e )
+        {
+            if( DataContext is LantavoWindowViewModel viewModel )
+            {
+                viewModel.CloseRequested -= ViewModel_CloseRequested;
+            }
+            base.OnClosed( e );
+        }
+
         private void ViewModel_CloseRequested( object sender, EventArgs e )
         {
             Close();

@@ -8,7 +8,7 @@ namespace De.Lantavo.Client.XamlTools.Views
 {
     /// <summary>
     /// User name, password and a log-on button over a LantavoLogOnViewModel (the DataContext);
-    /// a line tells when the log-on failed.
+    /// a line tells when the log-on failed. The password box is emptied after a log-on.
     /// </summary>
     public class LantavoLogOnControl : UserControl
     {
@@ -26,6 +26,17 @@ namespace De.Lantavo.Client.XamlTools.Views
                     viewModel.Password = _passwordBox.Password;
                 }
             };
+            DataContextChanged += ( s, e ) =>
+            {
+                if( e.OldValue is LantavoLogOnViewModel oldViewModel )
+                {
+                    oldViewModel.LogOnSucceeded -= ViewModel_LogOnSucceeded;
+                }
+                if( e.NewValue is LantavoLogOnViewModel newViewModel )
+                {
+                    newViewModel.LogOnSucceeded += ViewModel_LogOnSucceeded;
+                }
+            };
 
             var logOnButton = new Button { Content = Text( "_Control_LogOn" ), IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
             logOnButton.SetBinding( Button.CommandProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnCommand ) ) );
@@ -41,6 +52,14 @@ namespace De.Lantavo.Client.XamlTools.Views
             panel.Children.Add( failed );
             panel.Children.Add( logOnButton );
             Content = panel;
+        }
+
+        /// <summary>
+        /// The view model drops the password after a log-on; the box follows.
+        /// </summary>
+        private void ViewModel_LogOnSucceeded( object sender, System.EventArgs e )
+        {
+            _passwordBox.Clear();
         }
 
         private static string Text( string key )
