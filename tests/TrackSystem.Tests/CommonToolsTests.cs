@@ -103,7 +103,7 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.False( await pending.TrySetResultAfterTimeout( false, 20 ) );
 
             var completed = new TaskCompletionSource<bool>();
-            Task<bool> task = completed.TrySetResultAfterTimeout( false, 20 );
+            Task<bool> task = completed.TrySetResultAfterTimeout( false, 60000 );
             completed.SetResult( true );
             Assert.True( await task );
         }

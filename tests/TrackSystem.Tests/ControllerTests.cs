@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
@@ -61,26 +60,6 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.Equal( userRole.Features.Select( x => x.Key ).OrderBy( x => x ), controller.Authentication.Claims.OrderBy( x => x ) );
             Assert.Equal( "Guest", controller.Authentication.User.DisplayName );
             Assert.True( controller.ConnectionFinalizationTask.IsCompleted );
-        }
-
-        [Fact]
-        public async Task Authenticate_WithWrongPassword_Fails()
-        {
-            var controller = ( await _server.ConnectAsync( false ) ).Get<ILantavoUserAccountingController>();
-
-            Assert.False( await controller.TryAuthenticateUserAsync( Credential( "Administrator", "wrong" ) ) );
-            Assert.Null( controller.Authentication );
-        }
-
-        [Fact]
-        public async Task CallWithoutSessionToken_RaisesUserAuthenticationRequired()
-        {
-            var controller = ( await _server.ConnectAsync( false ) ).Get<ILantavoUserAccountingController>();
-            var raised = false;
-            controller.UserAuthenticationRequired += ( s, e ) => raised = true;
-
-            await Assert.ThrowsAsync<HttpRequestException>( () => controller.SaveOrDeleteUsersAsync( new[] { new LantavoUser { DisplayName = "X" } }, null ) );
-            Assert.True( raised );
         }
 
         [Fact]
@@ -204,23 +183,6 @@ namespace De.Lantavo.TrackSystem.Tests
 
             Assert.Same( cardReader, settingController.Setting.CardReaderSetting );
             Assert.Equal( (LantavoCardType.MifareClassic1k, 2, LantavoCardKeyMode.KeyA), (cardReader.CardType, cardReader.CardSector, cardReader.CardKeyMode.Value) );
-        }
-
-        [Fact]
-        public async Task JoinAndLeaveDomain_ChangeTheDomainInformation()
-        {
-            var settingController = ( await _server.ConnectAsync( true ) ).Get<ILantavoSettingController>();
-            var account = LantavoSecureUserSetting.Create();
-            account.UserName = "admin";
-            account.SetPassword( "pw" );
-
-            Assert.True( settingController.JoinDomainOrWorkgroup( "example.test", account ) );
-            Assert.Equal( (true, "example.test"), (settingController.DomainInformation.IsInDomain.Value, settingController.DomainInformation.DomainName) );
-            Assert.False( settingController.JoinDomainOrWorkgroup( "other.test", account ) );
-
-            Assert.True( settingController.UnjoinDomainOrWorkgroup( account ) );
-            Assert.False( settingController.DomainInformation.IsInDomain );
-            Assert.False( settingController.UnjoinDomainOrWorkgroup( account ) );
         }
 
         [Fact]

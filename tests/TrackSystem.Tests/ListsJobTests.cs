@@ -81,12 +81,9 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.False( user.Original.AllowRename );
             var name = UniqueName( "Renamed" );
             user.Item.DisplayName = name;
-            var reloaded = false;
-            EventHandler onReloaded = ( sender, e ) => reloaded = true;
-            _controller.AvailableRolesUpdatedSuccessfully += onReloaded;
+            var reloaded = Raised( h => _controller.AvailableRolesUpdatedSuccessfully += h, h => _controller.AvailableRolesUpdatedSuccessfully -= h );
             vm.SaveEntriesActivatedCommand.Execute( null );
-            await Until( () => reloaded );
-            _controller.AvailableRolesUpdatedSuccessfully -= onReloaded;
+            await reloaded;
             Assert.Contains( _controller.AvailableRoles, r => r.DisplayName == "User" );
             Assert.DoesNotContain( _controller.AvailableRoles, r => r.DisplayName == name );
             Assert.True( user.IsEdited );
@@ -126,8 +123,11 @@ namespace De.Lantavo.TrackSystem.Tests
                 // field's restriction (Optional) needs no active items, so nobody is asked.
                 foreach( var other in vm.EditorEntries.Where( e => e != saved ) )
                     other.Item.IsActive = false;
+                // The toggle changes the listed item at once; the reload tells that the server has it.
+                var updated = Raised( h => container.ItemsUpdatedSuccessfully += h, h => container.ItemsUpdatedSuccessfully -= h );
                 vm.ToggleActivationCommand.Execute( saved );
-                await Until( () => !container.Items.Single( x => x.DisplayName == name ).IsActive );
+                await updated;
+                Assert.False( container.Items.Single( x => x.DisplayName == name ).IsActive );
                 vm.ResetDirtyIssues();
                 Assert.DoesNotContain( vm.EditorEntries, e => e.IsEdited );
 

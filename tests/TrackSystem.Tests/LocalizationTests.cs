@@ -4,6 +4,7 @@ using System.Globalization;
 
 using De.Lantavo.Client.XamlTools.ViewModels;
 using De.Lantavo.Common.Localization;
+using De.Lantavo.Common.Model;
 using Xunit;
 
 namespace De.Lantavo.TrackSystem.Tests
@@ -14,8 +15,6 @@ namespace De.Lantavo.TrackSystem.Tests
     [Collection( "Localization" )]
     public class LocalizationTests : IDisposable
     {
-        private enum LantavoAccountingFieldRestriction { Active }
-
         private static CultureInfo Culture => LantavoLocalization.CurrentCulture.Culture;
 
         public void Dispose()

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
 using De.Lantavo.TrackSystem.ViewModel;
@@ -76,18 +77,23 @@ namespace De.Lantavo.TrackSystem.Tests
             await Until( () => names.All( n => Stored( n ) == null && Vm.EditorEntries.All( e => e.Item.DisplayName != n ) ) );
         }
 
-        private static Task Reloaded()
+        /// <summary>
+        /// Completes when the event is next raised, within 15 s.
+        /// </summary>
+        internal static Task Raised( Action<EventHandler> add, Action<EventHandler> remove )
         {
-            var reloaded = new TaskCompletionSource( TaskCreationOptions.RunContinuationsAsynchronously );
+            var raised = new TaskCompletionSource( TaskCreationOptions.RunContinuationsAsynchronously );
             EventHandler handler = null;
             handler = ( sender, e ) =>
             {
-                Controller.VisibleUsersUpdatedSuccessfully -= handler;
-                reloaded.TrySetResult();
+                remove( handler );
+                raised.TrySetResult();
             };
-            Controller.VisibleUsersUpdatedSuccessfully += handler;
-            return reloaded.Task.WaitAsync( TimeSpan.FromSeconds( 15 ) );
+            add( handler );
+            return raised.Task.WaitAsync( TimeSpan.FromSeconds( 15 ) );
         }
+
+        private static Task Reloaded() => Raised( h => Controller.VisibleUsersUpdatedSuccessfully += h, h => Controller.VisibleUsersUpdatedSuccessfully -= h );
 
         [Fact]
         public async Task CreatesUsersSavedActiveOrInactiveTogglesAndDeletesThem()
@@ -135,7 +141,7 @@ namespace De.Lantavo.TrackSystem.Tests
             var invalid = NewEntry( "" );
             invalid.Item.Password = null;
             Vm.SaveEntriesActivatedCommand.Execute( null );
-            await Task.Delay( 500 );
+            await Until( () => !LantavoWaitCurser.IsBusy );
             Assert.False( invalid.IsValid );
             Assert.Equal( new[] { "DisplayName", "Password", "Roles" }, invalid.InvalidProperties );
             Assert.Contains( valid, Vm.EditorEntries );
