@@ -52,6 +52,19 @@ namespace De.Lantavo.Client.XamlTools
         [ConstructorArgument( "key" )]
         public string Key { get; set; }
 
+        /// <summary>
+        /// Binds the property of an element built in code to the text of the key, as {Localized Key}
+        /// does; returns the element.
+        /// </summary>
+        public static T Bind<T>( T target, DependencyProperty property, string key )
+            where T : DependencyObject
+        {
+            var binding = LantavoCultureSource.CreateBinding();
+            binding.Converter = new LocalizedExtension( key );
+            BindingOperations.SetBinding( target, property, binding );
+            return target;
+        }
+
         public override object ProvideValue( IServiceProvider serviceProvider )
         {
             var target = serviceProvider?.GetService( typeof( IProvideValueTarget ) ) as IProvideValueTarget;

@@ -67,9 +67,9 @@ namespace De.Lantavo.Client.XamlTools
                 return popup.Child is null ? Enumerable.Empty<DependencyObject>() : new DependencyObject[] { popup.Child };
             }
 
-            if( element is not Visual )
+            if( element is not Visual || VisualTreeHelper.GetChildrenCount( element ) == 0 )
             {
-                return Enumerable.Empty<DependencyObject>();
+                return LogicalTreeHelper.GetChildren( element ).OfType<DependencyObject>();
             }
 
             return Enumerable.Range( 0, VisualTreeHelper.GetChildrenCount( element ) ).Select( i => VisualTreeHelper.GetChild( element, i ) );

@@ -26,6 +26,15 @@ namespace De.Lantavo.TrackSystem.Views
         }
 
         /// <summary>
+        /// The box has toggled itself before ToggleDomainUseSslCommand runs; it shows the setting
+        /// again, so after the command it shows what the command decided.
+        /// </summary>
+        private void CbUseSsl_Click(object sender, RoutedEventArgs e)
+        {
+            cbUseSsl.GetBindingExpression(ToggleButton.IsCheckedProperty)?.UpdateTarget();
+        }
+
+        /// <summary>
         /// A PasswordBox cannot be bound, so its text is pushed into the edited setting.
         /// </summary>
         private void PbPassword_PasswordChanged(object sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 // Stands in for the third-party data grid: the items of DataSource as rows of cells, one cell per
 // field of the first field layout, under a row of field labels.
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
@@ -22,22 +23,31 @@ namespace Infragistics.Windows.DataPresenter
     /// <summary>
     /// Keeps Records in step with DataSource (an Add of items adds records, any other change
     /// rebuilds them) and shows each record as a row, selected when the record is active.
+    /// SelectedDataItems holds the data items of the selected rows, both ways.
     /// </summary>
     public class DataPresenterBase : ContentControl
     {
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register( nameof( DataSource ), typeof( IEnumerable ), typeof( DataPresenterBase ),
             new PropertyMetadata( null, ( d, e ) => ( (DataPresenterBase)d ).OnDataSourceChanged( e.OldValue as INotifyCollectionChanged ) ) );
+        public static readonly DependencyProperty SelectedDataItemsProperty = DependencyProperty.Register( nameof( SelectedDataItems ), typeof( IEnumerable ), typeof( DataPresenterBase ),
+            new FrameworkPropertyMetadata( null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, ( d, e ) => ( (DataPresenterBase)d ).SelectRows() ) );
 
         private readonly Grid _labels = new Grid();
         private readonly ListBox _rows = new ListBox { HorizontalContentAlignment = HorizontalAlignment.Stretch };
+        private bool _selecting;
 
         public DataPresenterBase()
         {
             ScrollViewer.SetHorizontalScrollBarVisibility( _rows, ScrollBarVisibility.Disabled );
             _rows.SelectionChanged += ( s, e ) =>
             {
-                if( _rows.SelectedItem is FrameworkElement row )
+                if( e.AddedItems.Count > 0 && e.AddedItems[e.AddedItems.Count - 1] is FrameworkElement row )
                     SetActiveRecord( (Record)row.DataContext );
+                if( _selecting )
+                    return;
+                _selecting = true;
+                SelectedDataItems = _rows.SelectedItems.OfType<FrameworkElement>().Select( r => ( (DataRecord)r.DataContext ).DataItem ).ToArray();
+                _selecting = false;
             };
             var panel = new DockPanel();
             DockPanel.SetDock( _labels, Dock.Top );
@@ -51,6 +61,12 @@ namespace Infragistics.Windows.DataPresenter
         {
             get => (IEnumerable)GetValue( DataSourceProperty );
             set => SetValue( DataSourceProperty, value );
+        }
+
+        public IEnumerable SelectedDataItems
+        {
+            get => (IEnumerable)GetValue( SelectedDataItemsProperty );
+            set => SetValue( SelectedDataItemsProperty, value );
         }
 
         public ObservableCollection<FieldLayout> FieldLayouts { get; } = new ObservableCollection<FieldLayout>();
@@ -95,7 +111,9 @@ namespace Infragistics.Windows.DataPresenter
             ActiveRecord = record;
             if( ActiveCell != null && ActiveCell.Record != record )
                 SetActiveCell( null );
-            _rows.SelectedItem = _rows.Items.OfType<FrameworkElement>().FirstOrDefault( r => r.DataContext == record );
+            var row = _rows.Items.OfType<FrameworkElement>().FirstOrDefault( r => r.DataContext == record );
+            if( row != null && !_rows.SelectedItems.Contains( row ) )
+                _rows.SelectedItem = row;
             if( IsSynchronizedWithCurrentItem && record is DataRecord dataRecord && DataSource != null )
                 CollectionViewSource.GetDefaultView( DataSource )?.MoveCurrentTo( dataRecord.DataItem );
         }
@@ -105,6 +123,26 @@ namespace Infragistics.Windows.DataPresenter
             base.OnInitialized( e );
             _rows.SelectionMode = FieldLayoutSettings?.SelectionTypeRecord == SelectionType.Extended ? SelectionMode.Extended : SelectionMode.Single;
             Rebuild();
+        }
+
+        /// <summary>
+        /// Selects the rows of SelectedDataItems (the first of them in single selection).
+        /// </summary>
+        private void SelectRows()
+        {
+            if( _selecting )
+                return;
+            _selecting = true;
+            var items = SelectedDataItems?.Cast<object>().ToList() ?? new List<object>();
+            var rows = _rows.Items.OfType<FrameworkElement>().Where( r => items.Contains( ( (DataRecord)r.DataContext ).DataItem ) ).ToList();
+            if( _rows.SelectionMode == SelectionMode.Single )
+                _rows.SelectedItem = rows.FirstOrDefault();
+            else
+            {
+                _rows.UnselectAll();
+                rows.ForEach( r => _rows.SelectedItems.Add( r ) );
+            }
+            _selecting = false;
         }
 
         private Field[] Fields => FieldLayouts.FirstOrDefault()?.Fields.ToArray() ?? new Field[0];
@@ -265,9 +303,14 @@ namespace Infragistics.Windows.DataPresenter
                 ShowDisplay();
         }
 
+        /// <summary>
+        /// A click with Ctrl or Shift only extends the selection.
+        /// </summary>
         protected override void OnPreviewMouseLeftButtonDown( MouseButtonEventArgs e )
         {
             base.OnPreviewMouseLeftButtonDown( e );
+            if( Keyboard.Modifiers != ModifierKeys.None )
+                return;
             Cell.IsActive = true;
             StartEditMode();
         }

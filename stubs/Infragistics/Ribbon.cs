@@ -1,4 +1,6 @@
 // Stands in for the third-party ribbon: a tab control whose first tab holds the application menu.
+using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -34,6 +36,24 @@ namespace Infragistics.Windows.Ribbon
             base.OnInitialized( e );
             if( _applicationMenu2010 != null && Items.Count > 1 )
                 SelectedIndex = 1;
+        }
+
+        protected override void OnItemsChanged( NotifyCollectionChangedEventArgs e )
+        {
+            base.OnItemsChanged( e );
+            foreach( var tab in e.NewItems?.OfType<UIElement>() ?? Enumerable.Empty<UIElement>() )
+                tab.IsVisibleChanged += ( s, a ) => SelectVisibleTab();
+        }
+
+        /// <summary>
+        /// A ribbon selects a visible tab: when none is selected or the selected one collapses, the
+        /// first visible ribbon tab.
+        /// </summary>
+        private void SelectVisibleTab()
+        {
+            if( SelectedItem is UIElement { Visibility: Visibility.Visible } )
+                return;
+            SelectedItem = Items.OfType<RibbonTabItem>().FirstOrDefault( t => t.Visibility == Visibility.Visible );
         }
     }
 

@@ -114,21 +114,16 @@ namespace De.Lantavo.Server
         } );
 
         /// <summary>
-        /// New users are local and may be renamed; a user's roles are taken by Id.
+        /// A user's roles are taken by Id.
         /// </summary>
         public List<(int, bool)> SaveUsers( List<LantavoUser> users ) => Locked( () => Save( Users, users, x => x.AllowRename, ( target, user, isNew ) =>
         {
-            if( isNew )
-            {
-                target.IsLocal = target.AllowRename = target.AllowChangeRoles = true;
-            }
             CopyKeepingPassword( target, user );
             ResolveRoles( target );
         } ) );
 
         public List<(int, bool)> SaveRoles( List<LantavoRole> roles ) => Locked( () => Save( Roles, roles, x => x.AllowRename, ( target, role, isNew ) =>
         {
-            target.AllowRename |= isNew;
             target.CopyContentFrom( role, LantavoFullPartialMode.Partial );
             ResolveFeatures( target );
         } ) );

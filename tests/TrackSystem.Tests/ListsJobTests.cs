@@ -40,6 +40,7 @@ namespace De.Lantavo.TrackSystem.Tests
             var entry = vm.EditorEntries.Last( e => e.IsNew );
             // A new role starts with every offered feature and "Activated".
             Assert.Equal( vm.AvailableFeatures.Count + 1, entry.Item.Features.Count );
+            Assert.True( entry.Item.AllowRename );
             entry.Item.DisplayName = name;
             vm.DeselectAllFeaturesCommand.Execute( entry.Item );
             entry.Item.Features.Add( vm.AvailableFeatures.Single( f => f.Key == "CadClient" ) );

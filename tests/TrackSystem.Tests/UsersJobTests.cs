@@ -99,7 +99,8 @@ namespace De.Lantavo.TrackSystem.Tests
         public async Task CreatesUsersSavedActiveOrInactiveTogglesAndDeletesThem()
         {
             string active = Unique( "job-active-" ), inactive = Unique( "job-inactive-" );
-            NewEntry( active, "User" );
+            var created = NewEntry( active, "User" );
+            Assert.True( created.IsEditable && created.Item.AllowRename && created.Item.AllowChangeRoles );
             Vm.SaveEntriesActivatedCommand.Execute( null );
             var activeEntry = await Saved( active );
             NewEntry( inactive, "User" );

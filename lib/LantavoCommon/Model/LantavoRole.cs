@@ -18,9 +18,14 @@ namespace De.Lantavo.Common.Model
         private bool _allowRename;
         private ObservableCollection<LantavoFeature> _features;
 
+        /// <summary>
+        /// A new role may be renamed; the server's answer carries the real value of its built-in
+        /// roles.
+        /// </summary>
         public LantavoRole()
         {
             Features = new ObservableCollection<LantavoFeature>();
+            AllowRename = true;
         }
 
         public string LocalizationKey

@@ -22,9 +22,14 @@ namespace De.Lantavo.Common.Model
         private bool _allowRename;
         private bool _allowChangeRoles;
 
+        /// <summary>
+        /// A new user is local and may be renamed and get roles; the server's answer carries the
+        /// real values of its built-in users.
+        /// </summary>
         public LantavoUser()
         {
             Roles = new ObservableCollection<LantavoRole>();
+            IsLocal = AllowRename = AllowChangeRoles = true;
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using De.Lantavo.Client.XamlTools.ViewModels;
-using De.Lantavo.Common.Localization;
 
 namespace De.Lantavo.Client.XamlTools.Views
 {
@@ -38,16 +37,17 @@ namespace De.Lantavo.Client.XamlTools.Views
                 }
             };
 
-            var logOnButton = new Button { Content = Text( "_Control_LogOn" ), IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
+            var logOnButton = new Button { IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, MinWidth = 75 };
+            LocalizedExtension.Bind( logOnButton, ContentProperty, "_Control_LogOn" );
             logOnButton.SetBinding( Button.CommandProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnCommand ) ) );
 
-            var failed = new TextBlock { Text = Text( "_Control_LogOnFailed" ), Foreground = System.Windows.Media.Brushes.Red };
+            var failed = LocalizedExtension.Bind( new TextBlock { Foreground = System.Windows.Media.Brushes.Red }, TextBlock.TextProperty, "_Control_LogOnFailed" );
             failed.SetBinding( VisibilityProperty, new Binding( nameof( LantavoLogOnViewModel.LogOnFailed ) ) { Converter = new BooleanToVisibilityConverter() } );
 
             var panel = new StackPanel { Margin = new Thickness( 10 ), MinWidth = 200 };
-            panel.Children.Add( new TextBlock { Text = Text( "_Control_UserName" ) } );
+            panel.Children.Add( LocalizedExtension.Bind( new TextBlock(), TextBlock.TextProperty, "_Control_UserName" ) );
             panel.Children.Add( userName );
-            panel.Children.Add( new TextBlock { Text = Text( "_Control_Password" ) } );
+            panel.Children.Add( LocalizedExtension.Bind( new TextBlock(), TextBlock.TextProperty, "_Control_Password" ) );
             panel.Children.Add( _passwordBox );
             panel.Children.Add( failed );
             panel.Children.Add( logOnButton );
@@ -60,11 +60,6 @@ namespace De.Lantavo.Client.XamlTools.Views
         private void ViewModel_LogOnSucceeded( object sender, System.EventArgs e )
         {
             _passwordBox.Clear();
-        }
-
-        private static string Text( string key )
-        {
-            return LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey( key );
         }
     }
 }
