@@ -42,6 +42,14 @@ namespace De.Lantavo.CardReader
             NativeLibrary.SetDllImportResolver( typeof( LantavoWinScardReaderProvider ).Assembly, ( name, assembly, path ) => name == WinScard ? Library : 0 );
         }
 
+        /// <summary>
+        /// Lists the readers and watches the automatic one from the start.
+        /// </summary>
+        public LantavoWinScardReaderProvider()
+        {
+            Initialize( null, default );
+        }
+
         public event EventHandler<CardFoundEventArgs> CardFound;
 
         public List<string> AvailableReaders => _availableReaders;

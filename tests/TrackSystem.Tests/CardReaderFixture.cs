@@ -5,14 +5,14 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using De.Lantavo.CardReader;
-using De.Lantavo.Common;
 using Ninject;
 
 namespace De.Lantavo.TrackSystem.Tests
 {
     /// <summary>
-    /// Starts pcscd (when it is not running) with its virtual reader, and binds the card reader
-    /// provider as the program does; presents cards through stubs/cardreader.
+    /// Starts pcscd (when it is not running) with its virtual reader before the program's card
+    /// reader provider is created, which then watches that reader; presents cards through
+    /// stubs/cardreader.
     /// </summary>
     public sealed class CardReaderFixture : IDisposable
     {
@@ -28,23 +28,27 @@ namespace De.Lantavo.TrackSystem.Tests
                 root = root.Parent;
             }
             _script = Path.Combine( root.FullName, "stubs", "cardreader", "vcard.py" );
+            if ( !PcscdRuns() )
+            {
+                _pcscd = Start( "pcscd", "--foreground" );
+                Assert( Wait( PcscdRuns ), "pcscd does not start" );
+            }
+            Provider = LantavoTrackViewModelLocator.Kernel.Get<ILantavoCardReaderProvider>();
+            Assert( Provider.CurrentReader == Reader, "the provider does not watch " + Reader );
+        }
+
+        private static bool PcscdRuns()
+        {
             try
             {
                 using var socket = new Socket( AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified );
                 socket.Connect( new UnixDomainSocketEndPoint( "/run/pcscd/pcscd.comm" ) );
+                return true;
             }
             catch ( SocketException )
             {
-                _pcscd = Start( "pcscd", "--foreground" );
+                return false;
             }
-            var kernel = new StandardKernel();
-            kernel.Bind<ILantavoCardReaderProvider>().To<LantavoWinScardReaderProvider>().InSingletonScope();
-            Provider = kernel.Get<ILantavoCardReaderProvider>();
-            Assert( Wait( () =>
-            {
-                Provider.Initialize( Reader, LantavoCardType.MifareClassic1k );
-                return Provider.CardReaderOnline;
-            } ), "pcscd shows no reader " + Reader );
         }
 
         public ILantavoCardReaderProvider Provider { get; }

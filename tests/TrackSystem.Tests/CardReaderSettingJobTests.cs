@@ -15,27 +15,21 @@ namespace De.Lantavo.TrackSystem.Tests
     /// card stand-in on pcscd's virtual reader (byte at address a holds a % 256).
     /// </summary>
     [Collection( "Jobs" )]
-    public class CardReaderSettingJobTests : IClassFixture<CardReaderFixture>, IDisposable
+    public class CardReaderSettingJobTests
     {
         private const string KeyA = "A0A1A2A3A4A5";
         private const string KeyB = "B0B1B2B3B4B5";
         private const string CardId = "04A1B2C3";
         private readonly CardReaderFixture _fixture;
 
-        public CardReaderSettingJobTests( CardReaderFixture fixture )
+        public CardReaderSettingJobTests( LantavoJobFixture fixture )
         {
-            _fixture = fixture;
-            Vm.LocalCardReaderName = CardReaderFixture.Reader;
+            _fixture = fixture.CardReader;
         }
 
         private static LantavoCardReaderSettingViewModel Vm => LantavoTrackViewModelLocator.CardReaderSettingViewModelStatic;
 
         private static LantavoCardReaderSetting Stored => LantavoTrackViewModelLocator.Kernel.Get<ILantavoSettingController>().Setting.CardReaderSetting;
-
-        public void Dispose()
-        {
-            Vm.LocalCardReaderName = null;
-        }
 
         /// <summary>
         /// Saves sector 1, block 2, bytes 3 to 7 with key A; each test saves another card type than
@@ -75,16 +69,21 @@ namespace De.Lantavo.TrackSystem.Tests
             }
         }
 
+        /// <summary>
+        /// The program's provider watches the reader from the start, without the setting screen.
+        /// </summary>
         [Fact]
-        public async Task ReadCardNumberPutsTheCardIdOrForClassic1kTheKeyedBytesOntoTheUser()
+        public async Task ACardFoundOnTheReaderIsReadAsTheIdOrForClassic1kTheKeyedBytesIntoTheUser()
         {
             var users = LantavoTrackViewModelLocator.UsersViewModelStatic;
             users.CreateNewEntryCommand.Execute( null );
             var entry = users.EditorEntries.Last( e => e.IsNew );
+            users.CardReaderCardId = null;
             try
             {
                 using ( PresentCard() )
                 {
+                    await UsersJobTests.Until( () => users.CardReaderCardId == CardId );
                     await Save( LantavoCardType.Mifare );
                     users.ReadCardNumberCommand.Execute( entry );
                     await UsersJobTests.Until( () => entry.Item.CardNumber == CardId );

@@ -11,16 +11,17 @@ namespace De.Lantavo.TrackSystem.Tests
     /// The card reader provider against pcscd's virtual reader and the card stand-in, whose memory
     /// byte at address a holds a % 256 (sector 1 starts at address 64).
     /// </summary>
-    public class CardReaderTests : IClassFixture<CardReaderFixture>
+    [Collection( "Jobs" )]
+    public class CardReaderTests
     {
         private const string KeyA = "A0A1A2A3A4A5";
         private const string KeyB = "B0B1B2B3B4B5";
         private const string Wrong = "FFFFFFFFFFFF";
         private readonly CardReaderFixture _fixture;
 
-        public CardReaderTests( CardReaderFixture fixture )
+        public CardReaderTests( LantavoJobFixture fixture )
         {
-            _fixture = fixture;
+            _fixture = fixture.CardReader;
         }
 
         private ILantavoCardReaderProvider Provider => _fixture.Provider;

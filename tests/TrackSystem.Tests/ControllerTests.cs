@@ -71,9 +71,7 @@ namespace De.Lantavo.TrackSystem.Tests
             var alice = new LantavoUser { Id = -1, DisplayName = "Alice", Password = "pw", IsActive = true };
             alice.Roles.Add( controller.AvailableRoles.Single( x => x.DisplayName == "User" ) );
 
-            var results = await controller.SaveOrDeleteUsersAsync( new[] { alice, new LantavoUser { Id = -2, DisplayName = "guest" } }, null );
-
-            Assert.Equal( new[] { (-1, true), (-2, false) }, results );
+            Assert.Equal( new[] { (-1, true) }, await controller.SaveOrDeleteUsersAsync( new[] { alice }, null ) );
             var saved = controller.VisibleUsers.Single( x => x.DisplayName == "Alice" );
             Assert.Equal( "User", saved.Roles.Single().DisplayName );
             Assert.Equal( 1, reloads );

@@ -17,12 +17,15 @@ namespace De.Lantavo.TrackSystem.Tests
     }
 
     /// <summary>
-    /// Starts the server stand-in on 127.0.0.1 with a free port, initializes the locator as App
-    /// does, points the active connection at the server and logs on as the seeded Administrator.
+    /// Starts pcscd and the server stand-in on 127.0.0.1 with a free port, initializes the locator
+    /// as App does, points the active connection at the server and logs on as the seeded
+    /// Administrator.
     /// </summary>
     public sealed class LantavoJobFixture : IAsyncLifetime
     {
         private readonly LantavoTestServer _server = new LantavoTestServer();
+
+        public CardReaderFixture CardReader { get; private set; }
 
         public IKernel Kernel => LantavoTrackViewModelLocator.Kernel;
 
@@ -32,6 +35,7 @@ namespace De.Lantavo.TrackSystem.Tests
 
         public async Task InitializeAsync()
         {
+            CardReader = new CardReaderFixture();
             await _server.InitializeAsync();
             LantavoTrackViewModelLocator.Initialize();
             ClientSetting.ConnectionSettings.Add( new LantavoClientConnectionSetting { DisplayName = "Test", ServerHost = _server.Host } );
@@ -40,6 +44,12 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.True( await UserAccountingController.TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
         }
 
-        public Task DisposeAsync() => _server.DisposeAsync();
+        public Task RestartServerAsync() => _server.RestartAsync();
+
+        public async Task DisposeAsync()
+        {
+            await _server.DisposeAsync();
+            CardReader.Dispose();
+        }
     }
 }

@@ -58,6 +58,16 @@ namespace De.Lantavo.TrackSystem.Tests
             await _app.DisposeAsync();
         }
 
+        /// <summary>
+        /// Starts the server anew on the same address: seeded, without sessions.
+        /// </summary>
+        public async Task RestartAsync()
+        {
+            await DisposeAsync();
+            _app = LantavoServer.Create( "--urls", "http://" + Host );
+            await _app.StartAsync();
+        }
+
         public static IKernel CreateKernel()
         {
             var kernel = new StandardKernel( new LantavoClientNinjectModule<LantavoTestClientSetting>( true, LantavoAccountingStorageKey.Default,

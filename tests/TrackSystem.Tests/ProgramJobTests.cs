@@ -104,7 +104,7 @@ namespace De.Lantavo.TrackSystem.Tests
         }
 
         [Fact]
-        public void JoinLeaveDomain_StartSendsUnlessDirty_ApplyStateFollowsServer()
+        public void JoinLeaveDomain_StartSends_ApplyStateFollowsServer()
         {
             var vm = LantavoTrackViewModelLocator.DomainSettingViewModelStatic;
             var settings = _fixture.Kernel.Get<ILantavoSettingController>();
@@ -117,10 +117,6 @@ namespace De.Lantavo.TrackSystem.Tests
                 Assert.Equal( new[] { LantavoIdleProgressState.IsBusy }, seen );
                 Assert.Equal( LantavoIdleProgressState.CanStart, vm.JoiningAndLeavingDomainStartCommandStatus );
                 Assert.Equal( LantavoConnectionTestState.Unknown, vm.JoiningAndLeavingDomainApplyCommandStatus );
-
-                vm.EditorEntry.Item.DomainContainer = "OU=Unsaved";
-                vm.JoiningAndLeavingDomainStartCommand.Execute( null );
-                Assert.Single( seen );
             }
             finally
             {
@@ -246,6 +242,26 @@ namespace De.Lantavo.TrackSystem.Tests
                 await logOn.LogOnCommand.ExecuteAsync( null );
             }
             Assert.True( domain.IsFeatureEnabled );
+        }
+
+        [Fact]
+        public async Task AfterTheServerRestartsTheNextCallAsksForTheLogOnWindow()
+        {
+            Assert.True( LantavoTrackViewModelLocator.LogOnViewModelStatic.IsLoggedOn );
+            var recipient = new object();
+            var asked = 0;
+            WeakReferenceMessenger.Default.Register<LantavoAuthenticationMessageObject>( recipient, ( r, m ) => asked++ );
+            try
+            {
+                await _fixture.RestartServerAsync();
+                await Assert.ThrowsAsync<HttpRequestException>( () => Accounting.CheckDomainConnectionAsync( new LantavoDomainSetting() ) );
+                Assert.Equal( 1, asked );
+            }
+            finally
+            {
+                WeakReferenceMessenger.Default.UnregisterAll( recipient );
+                await LogOnAdministrator();
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.XamlTools;
 using De.Lantavo.Common;
@@ -150,8 +151,12 @@ namespace De.Lantavo.TrackSystem.Tests
             Vm.ResetDirtyIssues();
         }
 
+        /// <summary>
+        /// Rows are matched to the users by name: append and overwrite save every row and lose no
+        /// user, and the Administrator keeps its password.
+        /// </summary>
         [Fact]
-        public async Task ExportedUsersAreImportedBackAfterDeletion()
+        public async Task ExportedUsersAreImportedBackWithAppendAndOverwrite()
         {
             var name = Unique( "job-csv-" );
             var entry = NewEntry( name, "User", "Administrator" );
@@ -162,18 +167,22 @@ namespace De.Lantavo.TrackSystem.Tests
             entry = await Saved( name );
             var path = Path.GetTempFileName();
             Assert.True( LantavoImportExportTools.TryExportToCsv( path, Vm.VisibleItems, null, LantavoImportExportTools.ConvertUserToLine ).Succeeded );
+            var names = Controller.VisibleUsers.Select( u => u.DisplayName ).OrderBy( n => n ).ToList();
             await Delete( entry );
 
             var import = LantavoImportExportTools.TryImportFromCsv( path, null,
                 ( line, first, second ) => LantavoImportExportTools.ConvertUserFromLine( line, first, second, n => Controller.AvailableRoles.FirstOrDefault( r => r.DisplayName == n ) ) );
+            File.Delete( path );
             Assert.True( import.Succeeded );
             Assert.False( import.Warning );
-            await Controller.SaveOrDeleteUsersAsync( import.Items, null );
+            Assert.All( await Controller.SaveOrDeleteUsersAsync( import.Items, null ), r => Assert.True( r.Item2 ) );
             var user = Stored( name );
             Assert.Equal( ( false, "Berg", "berg@example.org", "C1" ), ( user.IsActive, user.LastName, user.Email, user.CardNumber ) );
             Assert.Equal( new[] { "Administrator", "User" }, user.Roles.Select( r => r.DisplayName ).OrderBy( n => n ) );
+            Assert.All( await Controller.SaveOrDeleteUsersAsync( import.Items, Controller.VisibleUsers.ToList() ), r => Assert.True( r.Item2 ) );
+            Assert.Equal( names, Controller.VisibleUsers.Select( u => u.DisplayName ).OrderBy( n => n ) );
+            Assert.True( await Controller.TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
             await Delete( await Saved( name ) );
-            File.Delete( path );
         }
 
         [Fact]

@@ -172,7 +172,7 @@ namespace LantavoClientComponentsPortable.Controllers
 
         public Task<IEnumerable<(int, bool)>> SaveOrDeleteUsersAsync( IEnumerable<LantavoUser> save, IEnumerable<LantavoUser> delete )
         {
-            return SaveOrDeleteAsync( save, delete, "api/users", LoadUsersAsync );
+            return SaveOrDeleteAsync( save, delete, VisibleUsers, "api/users", LoadUsersAsync );
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace LantavoClientComponentsPortable.Controllers
         /// </summary>
         public Task<IEnumerable<(int, bool)>> SaveOrDeleteRolesAsync( IEnumerable<LantavoRole> save, IEnumerable<LantavoRole> delete )
         {
-            return SaveOrDeleteAsync( save, delete, "api/roles", async () =>
+            return SaveOrDeleteAsync( save, delete, AvailableRoles, "api/roles", async () =>
             {
                 await LoadRolesAsync();
                 await LoadUsersAsync();
@@ -189,17 +189,18 @@ namespace LantavoClientComponentsPortable.Controllers
 
         public Task<IEnumerable<(int, bool)>> SaveOrDeleteAccountingItemsAsync( IEnumerable<LantavoAccountingItem> save, IEnumerable<LantavoAccountingItem> delete, int tagId )
         {
-            return SaveOrDeleteAsync( save, delete, $"api/accountingfields/{tagId}/items", LoadAccountingFieldsAsync );
+            return SaveOrDeleteAsync( save, delete, AccountingFields.FirstOrDefault( x => x.TagId == tagId )?.Items, $"api/accountingfields/{tagId}/items", LoadAccountingFieldsAsync );
         }
 
         /// <summary>
-        /// Deletes first (an item that is also saved is kept), then saves; items with an Id of 0
-        /// or below are new. Answers the pairs of the deleted items, then those of the saved ones.
+        /// Deletes first (an item that is also saved is kept), then saves. An item with an Id of 0
+        /// or below updates the listed item of its name (in any case), as a copy with that Id, else
+        /// it is new. Answers the pairs of the deleted items, then those of the saved ones.
         /// </summary>
-        private async Task<IEnumerable<(int, bool)>> SaveOrDeleteAsync<T>( IEnumerable<T> save, IEnumerable<T> delete, string path, Func<Task> reload )
-            where T : ILantavoAccountingItem
+        private async Task<IEnumerable<(int, bool)>> SaveOrDeleteAsync<T>( IEnumerable<T> save, IEnumerable<T> delete, IEnumerable<T> listed, string path, Func<Task> reload )
+            where T : LantavoAccountingItemBase, ILantavoManipulateContent<T, LantavoFullPartialMode>, new()
         {
-            var toSave = save?.ToList() ?? new List<T>();
+            var toSave = save?.Select( x => x.Id > 0 || listed?.FirstOrDefault( l => string.Equals( l.DisplayName, x.DisplayName, StringComparison.OrdinalIgnoreCase ) ) is not T known ? x : WithId( x, known.Id ) ).ToList() ?? new List<T>();
             var toDelete = delete?.Select( x => x.Id ).Where( id => toSave.All( x => x.Id != id ) ).ToList() ?? new List<int>();
             var results = new List<(int, bool)>();
             if( toDelete.Count > 0 )
@@ -212,6 +213,15 @@ namespace LantavoClientComponentsPortable.Controllers
             }
             await reload();
             return results;
+        }
+
+        private static T WithId<T>( T item, int id )
+            where T : LantavoAccountingItemBase, ILantavoManipulateContent<T, LantavoFullPartialMode>, new()
+        {
+            var copy = new T();
+            copy.CopyContentFrom( item, LantavoFullPartialMode.Full );
+            copy.Id = id;
+            return copy;
         }
 
         private async Task LoadAsync()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -17,15 +18,25 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         private bool _isFeatureEnabled;
 
         /// <summary>
-        /// Answers LantavoCheckDirtyIssuesMessageObject until Cleanup.
+        /// Answers LantavoCheckDirtyIssuesMessageObject until Cleanup: with dirty issues it asks
+        /// the user whether to discard them; OK resets them and lets the work go on, Cancel sets
+        /// HasDirtyIssues.
         /// </summary>
         protected LantavoControlViewModel()
         {
             WeakReferenceMessenger.Default.Register<LantavoControlViewModel, LantavoCheckDirtyIssuesMessageObject, string>( this, LantavoCheckDirtyIssuesMessageObject.Token, ( r, m ) =>
             {
-                if( r.GetDirtyIssues()?.Count > 0 )
+                var issues = r.GetDirtyIssues();
+                if( issues?.Count > 0 )
                 {
-                    m.HasDirtyIssues = true;
+                    if( LantavoXamlTools.ShowOkCancelMessageBox( "_DialogBox_UnsavedChanges_Title", "_DialogBox_DiscardUnsavedChanges_Message", Environment.NewLine, r.GetDirtyIssuesHeader(), string.Join( Environment.NewLine, issues ) ) )
+                    {
+                        r.ResetDirtyIssues();
+                    }
+                    else
+                    {
+                        m.HasDirtyIssues = true;
+                    }
                 }
             } );
         }

@@ -3,8 +3,10 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.XamlTools.ViewModelHelpers;
 using De.Lantavo.Common;
 
 namespace De.Lantavo.Client.XamlTools.ViewModels
@@ -23,6 +25,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         {
             _userAccountingController = userAccountingController ?? throw new ArgumentNullException( nameof( userAccountingController ) );
             _userAccountingController.PropertyChanged += UserAccountingController_PropertyChanged;
+            _userAccountingController.UserAuthenticationRequired += UserAccountingController_UserAuthenticationRequired;
             LogOnCommand = new AsyncRelayCommand( LogOnAsync, () => !string.IsNullOrWhiteSpace( UserName ) );
             LogOffCommand = new AsyncRelayCommand( _userAccountingController.LogOffAsync );
         }
@@ -109,6 +112,7 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         public override void Cleanup()
         {
             _userAccountingController.PropertyChanged -= UserAccountingController_PropertyChanged;
+            _userAccountingController.UserAuthenticationRequired -= UserAccountingController_UserAuthenticationRequired;
             base.Cleanup();
         }
 
@@ -133,6 +137,18 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
                 LantavoTracer.TraceException( ex );
             }
             LogOnFailed = true;
+        }
+
+        /// <summary>
+        /// The server refused the session of the logged-on user (e.g. it restarted): the log-on
+        /// window is asked for.
+        /// </summary>
+        private void UserAccountingController_UserAuthenticationRequired( object sender, EventArgs e )
+        {
+            if( IsLoggedOn )
+            {
+                LantavoDispatcherHelper.RunNormalPriorityAsync( () => WeakReferenceMessenger.Default.Send( new LantavoAuthenticationMessageObject() ) );
+            }
         }
 
         private void UserAccountingController_PropertyChanged( object sender, PropertyChangedEventArgs e )
