@@ -71,7 +71,7 @@ namespace De.Lantavo.CardReader
             SetField( ref _currentReader, readers.Contains( readerName ) ? readerName
                 : readerName == null ? readers.FirstOrDefault( HasCard ) ?? readers.FirstOrDefault() : null, nameof( CurrentReader ) );
             SetField( ref _cardReaderOnline, CurrentReader != null, nameof( CardReaderOnline ) );
-            if ( CurrentReader != null )
+            if( CurrentReader != null )
             {
                 var reader = CurrentReader;
                 var token = ( _watch = new CancellationTokenSource() ).Token;
@@ -92,7 +92,7 @@ namespace De.Lantavo.CardReader
         {
             return Task.Run( () => WithCard( transmit =>
             {
-                if ( sector < 0 || sector > 15 || startIndex < 0 || endIndex < startIndex || endIndex > 63 )
+                if( sector < 0 || sector > 15 || startIndex < 0 || endIndex < startIndex || endIndex > 63 )
                 {
                     return null;
                 }
@@ -100,7 +100,7 @@ namespace De.Lantavo.CardReader
                 var keys = new[] { ( Type: 0x60, Key: keyA ), ( Type: 0x61, Key: keyB ) }
                     .Where( ( k, i ) => keyMode == LantavoCardKeyMode.BothKeys || (int)keyMode == i );
                 var firstBlock = (byte)( sector * 4 + startIndex / 16 );
-                if ( !keys.Any( k => k.Key != null
+                if( !keys.Any( k => k.Key != null
                     && transmit( [ 0xFF, 0x82, 0, 0, 6, .. Convert.FromHexString( k.Key ) ] ) != null
                     && transmit( [ 0xFF, 0x86, 0, 0, 5, 1, 0, firstBlock, (byte)k.Type, 0 ] ) != null ) )
                 {
@@ -120,15 +120,15 @@ namespace De.Lantavo.CardReader
         {
             var state = 0;
             var last = 0;
-            while ( !token.IsCancellationRequested )
+            while( !token.IsCancellationRequested )
             {
                 Use( context =>
                 {
-                    while ( !token.IsCancellationRequested && GetStatus( context, reader, ref state, 250 ) is Success or Timeout )
+                    while( !token.IsCancellationRequested && GetStatus( context, reader, ref state, 250 ) is Success or Timeout )
                     {
                         SetField( ref _cardReaderOnline, ( state & StateUnknownOrUnavailable ) == 0, nameof( CardReaderOnline ) );
                         // The upper 16 bits count the card events, so a card swapped between two waits is new too.
-                        if ( ( state & StatePresent ) != 0 && ( ( last & StatePresent ) == 0 || state >> 16 != last >> 16 )
+                        if( ( state & StatePresent ) != 0 && ( ( last & StatePresent ) == 0 || state >> 16 != last >> 16 )
                             && ReadCurrentCardId() is string id )
                         {
                             CardFound?.Invoke( this, new CardFoundEventArgs( id ) );
@@ -151,10 +151,10 @@ namespace De.Lantavo.CardReader
             var reader = CurrentReader;
             return reader == null ? null : Use( context =>
             {
-                lock ( _cardLock )
+                lock( _cardLock )
                 {
                     nint card = 0, protocol = 0;
-                    if ( SCardConnect( context, reader, 2, 3, ref card, ref protocol ) != Success )
+                    if( SCardConnect( context, reader, 2, 3, ref card, ref protocol ) != Success )
                     {
                         return null;
                     }
@@ -188,14 +188,14 @@ namespace De.Lantavo.CardReader
             {
                 return SCardEstablishContext( 2, 0, 0, ref context ) == Success ? work( context ) : default;
             }
-            catch ( Exception ex )
+            catch( Exception ex )
             {
                 LantavoTracer.TraceException( ex );
                 return default;
             }
             finally
             {
-                if ( context != 0 )
+                if( context != 0 )
                 {
                     SCardReleaseContext( context );
                 }
@@ -229,7 +229,7 @@ namespace De.Lantavo.CardReader
                 MemoryMarshal.Write( readerState, in name );
                 MemoryMarshal.Write( readerState.AsSpan( 2 * nint.Size ), in state );
                 var result = SCardGetStatusChange( context, timeout, readerState, 1 );
-                if ( result == Success )
+                if( result == Success )
                 {
                     state = MemoryMarshal.Read<int>( readerState.AsSpan( 2 * nint.Size + DwordSize ) ) & ~StateChanged;
                 }

@@ -21,8 +21,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
         public LantavoAppMainViewModel()
             : base(true)
         {
-            // Any string message on the "RequestCloseWithoutWork" channel closes the window, whatever its text.
-            WeakReferenceMessenger.Default.Register<string, string>(this, "RequestCloseWithoutWork", (r, m) =>
+            // Any string message on the default messenger closes the window, whatever its text.
+            WeakReferenceMessenger.Default.Register<string>(this, (r, m) =>
             {
                 RequestCloseWithoutWorkMessageHandler();
             });

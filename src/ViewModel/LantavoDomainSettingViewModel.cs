@@ -624,7 +624,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 			// ConfigureAwait(false): the reboot and close message do not need the UI thread.
 			await Task.Delay(3000).ConfigureAwait(false);
 			_settingController.ServiceDoReboot(false);
-			((IMessenger)WeakReferenceMessenger.Default).Send<string, string>(string.Empty, "RequestCloseWithoutWork");
+			((IMessenger)WeakReferenceMessenger.Default).Send<string>(string.Empty);
 		}
 
 

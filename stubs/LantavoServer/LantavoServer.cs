@@ -58,7 +58,6 @@ namespace De.Lantavo.Server
 
             var api = app.MapGroup( "/api" ).AddEndpointFilter( async ( context, next ) =>
                 state.HasSession( context.HttpContext.Request.Headers.Authorization ) ? await next( context ) : Results.Unauthorized() );
-            api.MapPost( "/logoff", ( HttpRequest request ) => state.EndSession( request.Headers.Authorization ) );
             api.MapGet( "/features", state.GetFeatures );
             api.MapGet( "/roles", state.GetRoles );
             api.MapPost( "/roles", state.SaveRoles );
@@ -77,7 +76,7 @@ namespace De.Lantavo.Server
             {
                 try
                 {
-                    return Results.Ok( state.InstallCertificate( certificate ) );
+                    return Results.Ok( LantavoServerState.InstallCertificate( certificate ) );
                 }
                 catch( CryptographicException ex )
                 {
@@ -93,7 +92,7 @@ namespace De.Lantavo.Server
             api.MapPost( "/reboot", ( bool force ) =>
             {
                 app.Logger.LogInformation( "Reboot requested (force: {Force}).", force );
-                return state.Reboot();
+                return true;
             } );
             return app;
         }

@@ -28,7 +28,6 @@ namespace De.Lantavo.Server
     {
         private readonly object _lock = new object();
         private readonly HashSet<string> _sessions = new HashSet<string>();
-        private readonly List<X509Certificate2> _certificates = new List<X509Certificate2>();
 
         public List<LantavoFeature> Features { get; set; } = new List<LantavoFeature>();
         public List<LantavoRole> Roles { get; set; } = new List<LantavoRole>();
@@ -38,7 +37,6 @@ namespace De.Lantavo.Server
         public LantavoUserAccountingSetting UserAccountingSetting { get; set; } = new LantavoUserAccountingSetting();
         public LantavoSetting Setting { get; set; } = new LantavoSetting();
         public LantavoDomainInformation DomainInformation { get; set; } = new LantavoDomainInformation();
-        public int RebootCount { get; set; }
 
         public static LantavoServerState Load( string path )
         {
@@ -81,8 +79,6 @@ namespace De.Lantavo.Server
                     && value.Parameter != null && _sessions.Contains( value.Parameter );
             }
         }
-
-        public bool EndSession( string authorization ) => Locked( () => _sessions.Remove( AuthenticationHeaderValue.Parse( authorization ).Parameter ) );
 
         public List<LantavoFeature> GetFeatures() => Locked( () => Clone( Features ) );
 
@@ -214,23 +210,13 @@ namespace De.Lantavo.Server
             return true;
         } );
 
-        public bool Reboot() => Locked( () =>
-        {
-            RebootCount++;
-            return true;
-        } );
-
         /// <summary>
         /// Throws CryptographicException if the data is no X.509 certificate (DER or PEM).
         /// </summary>
-        public bool InstallCertificate( byte[] certificate )
+        public static bool InstallCertificate( byte[] certificate )
         {
-            var parsed = X509CertificateLoader.LoadCertificate( certificate );
-            return Locked( () =>
-            {
-                _certificates.Add( parsed );
-                return true;
-            } );
+            X509CertificateLoader.LoadCertificate( certificate ).Dispose();
+            return true;
         }
 
         /// <summary>

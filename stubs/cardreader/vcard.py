@@ -6,8 +6,8 @@ answers the reader pseudo-APDUs that the card reader provider sends: FF CA (card
 key), FF 86 (authenticate a block with key A or B) and FF B0 (read a block). The card lies on the
 reader while this script runs; ending the script takes it away.
 
-Usage: vcard.py CARDID [--image FILE] [--key-a HEX] [--key-b HEX] [--port N]
-Without --image the memory byte at address a holds a % 256.
+Usage: vcard.py CARDID [--key-a HEX] [--key-b HEX]
+The memory byte at address a holds a % 256.
 """
 import argparse
 import socket
@@ -17,6 +17,7 @@ import time
 
 ATR = bytes.fromhex("3B8F8001804F0CA000000306030001000000006A")
 OK = b"\x90\x00"
+PORT = 35963
 
 
 class Card:
@@ -54,21 +55,19 @@ class Card:
 def main():
     parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
     parser.add_argument("cardid")
-    parser.add_argument("--image")
     parser.add_argument("--key-a", default="FFFFFFFFFFFF")
     parser.add_argument("--key-b", default="FFFFFFFFFFFF")
-    parser.add_argument("--port", type=int, default=35963)
     args = parser.parse_args()
-    memory = open(args.image, "rb").read(1024) if args.image else bytes(a % 256 for a in range(1024))
+    memory = bytes(a % 256 for a in range(1024))
     card = Card(bytes.fromhex(args.cardid), memory, bytes.fromhex(args.key_a), bytes.fromhex(args.key_b))
     for _ in range(100):
         try:
-            connection = socket.create_connection(("127.0.0.1", args.port))
+            connection = socket.create_connection(("127.0.0.1", PORT))
             break
         except OSError:
             time.sleep(0.1)
     else:
-        sys.exit("vpcd does not listen on port %d" % args.port)
+        sys.exit("vpcd does not listen on port %d" % PORT)
     with connection:
         while True:
             head = connection.recv(2, socket.MSG_WAITALL)

@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using De.Lantavo.CardReader;
 using Ninject;
+using Xunit;
 
 namespace De.Lantavo.TrackSystem.Tests
 {
@@ -31,10 +32,10 @@ namespace De.Lantavo.TrackSystem.Tests
             if ( !PcscdRuns() )
             {
                 _pcscd = Start( "pcscd", "--foreground" );
-                Assert( Wait( PcscdRuns ), "pcscd does not start" );
+                UsersJobTests.Until( PcscdRuns ).Wait();
             }
             Provider = LantavoTrackViewModelLocator.Kernel.Get<ILantavoCardReaderProvider>();
-            Assert( Provider.CurrentReader == Reader, "the provider does not watch " + Reader );
+            Assert.Equal( Reader, Provider.CurrentReader );
         }
 
         private static bool PcscdRuns()
@@ -54,34 +55,22 @@ namespace De.Lantavo.TrackSystem.Tests
         public ILantavoCardReaderProvider Provider { get; }
 
         /// <summary>
-        /// Lays a card on the reader until the result is disposed, which waits until it is gone.
+        /// Lays a card on the reader and waits until its id can be read; disposing the result takes
+        /// it away and waits until it is gone.
         /// </summary>
         public IDisposable PresentCard( params string[] arguments )
         {
             var card = Start( "python3", arguments.Prepend( _script ).ToArray() );
+            UsersJobTests.Until( () => Provider.ReadCurrentCardId() != null ).Wait();
             return new Removal( () =>
             {
                 card.Kill();
                 card.WaitForExit();
-                Assert( Wait( () => Provider.ReadCurrentCardId() == null ), "the card stays" );
+                UsersJobTests.Until( () => Provider.ReadCurrentCardId() == null ).Wait();
                 // The virtual reader reports a gone card at its next presence poll (every 0.4 s); a
                 // card presented before would be taken for the same card.
                 Thread.Sleep( 1000 );
             } );
-        }
-
-        public static bool Wait( Func<bool> condition )
-        {
-            var watch = Stopwatch.StartNew();
-            while ( !condition() )
-            {
-                if ( watch.Elapsed > TimeSpan.FromSeconds( 15 ) )
-                {
-                    return false;
-                }
-                Thread.Sleep( 100 );
-            }
-            return true;
         }
 
         public void Dispose()
@@ -104,14 +93,6 @@ namespace De.Lantavo.TrackSystem.Tests
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             return process;
-        }
-
-        private static void Assert( bool condition, string message )
-        {
-            if ( !condition )
-            {
-                throw new TimeoutException( message );
-            }
         }
 
         private sealed class Removal : IDisposable

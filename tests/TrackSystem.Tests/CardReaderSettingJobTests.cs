@@ -50,12 +50,7 @@ namespace De.Lantavo.TrackSystem.Tests
             await UsersJobTests.Until( () => Stored.CardType == cardType && !Vm.EditorEntry.IsEdited );
         }
 
-        private IDisposable PresentCard()
-        {
-            var card = _fixture.PresentCard( CardId, "--key-a", KeyA, "--key-b", KeyB );
-            Assert.True( CardReaderFixture.Wait( () => _fixture.Provider.ReadCurrentCardId() != null ) );
-            return card;
-        }
+        private IDisposable PresentCard() => _fixture.PresentCard( CardId, "--key-a", KeyA, "--key-b", KeyB );
 
         [Fact]
         public async Task SavesTheServerSettingAndTestReadsItsBytes()

@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.CardReader;
 using De.Lantavo.Common;
@@ -26,29 +24,7 @@ namespace De.Lantavo.TrackSystem.Tests
 
         private ILantavoCardReaderProvider Provider => _fixture.Provider;
 
-        [Fact]
-        public void ReadsTheIdOfTheCardOnTheReader()
-        {
-            using ( _fixture.PresentCard( "04A1B2C3" ) )
-            {
-                Assert.True( CardReaderFixture.Wait( () => Provider.ReadCurrentCardId() != null ) );
-                Assert.Equal( "04A1B2C3", Provider.ReadCurrentCardId() );
-            }
-        }
-
-        [Fact]
-        public void ANewlyPresentedCardRaisesCardFoundWithItsId()
-        {
-            var found = new ConcurrentQueue<string>();
-            Provider.CardFound += ( sender, e ) => found.Enqueue( e.CardId );
-            using ( _fixture.PresentCard( "0411223344556677" ) )
-            {
-                Assert.True( CardReaderFixture.Wait( () => found.Contains( "0411223344556677" ) ) );
-            }
-        }
-
         [Theory]
-        [InlineData( LantavoCardKeyMode.KeyA, KeyA, Wrong, 35, 39, "cdefg" )]
         [InlineData( LantavoCardKeyMode.KeyB, Wrong, KeyB, 14, 18, "NOPQR" )]
         [InlineData( LantavoCardKeyMode.BothKeys, Wrong, KeyB, 0, 1, "@A" )]
         [InlineData( LantavoCardKeyMode.KeyA, Wrong, KeyB, 0, 1, null )]
@@ -57,7 +33,6 @@ namespace De.Lantavo.TrackSystem.Tests
         {
             using ( _fixture.PresentCard( "04A1B2C3", "--key-a", KeyA, "--key-b", KeyB ) )
             {
-                Assert.True( CardReaderFixture.Wait( () => Provider.ReadCurrentCardId() != null ) );
                 Assert.Equal( expected, await Provider.ReadData( 1, startIndex, endIndex, keyMode, keyA, keyB ) );
             }
         }

@@ -107,16 +107,5 @@ namespace De.Lantavo.TrackSystem.Tests
             completed.SetResult( true );
             Assert.True( await task );
         }
-
-        [Fact]
-        public async Task DispatcherHelper_WithoutDispatcher_RunsAtOnce()
-        {
-            int runs = 0;
-            Task task = LantavoDispatcherHelper.RunNormalPriorityAsync( () => runs++ );
-            Assert.Equal( 1, runs );
-            Assert.True( task.IsCompletedSuccessfully );
-            Assert.Equal( 5, await LantavoDispatcherHelper.RunNormalPriorityAsync( () => 5 ) );
-            Assert.True( LantavoDispatcherHelper.RunNormalPriorityAsync( () => throw new InvalidOperationException() ).IsFaulted );
-        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
@@ -40,8 +39,7 @@ namespace De.Lantavo.TrackSystem.Tests
             LantavoTrackViewModelLocator.Initialize();
             ClientSetting.ConnectionSettings.Add( new LantavoClientConnectionSetting { DisplayName = "Test", ServerHost = _server.Host } );
             ClientSetting.SetActiveConnectionSetting( "Test" );
-            await Kernel.Get<ILantavoConnectionController>().ConnectionFinalizationTask.WaitAsync( TimeSpan.FromSeconds( 10 ) );
-            Assert.True( await UserAccountingController.TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
+            await LantavoTestServer.LogOnAdministratorAsync( Kernel );
         }
 
         public Task RestartServerAsync() => _server.RestartAsync();

@@ -87,18 +87,24 @@ namespace De.Lantavo.TrackSystem.Tests
         }
 
         /// <summary>
-        /// A logged-on kernel, authenticated as the seeded Administrator if asked.
+        /// A kernel logged on as the seeded Administrator.
         /// </summary>
-        public async Task<IKernel> ConnectAsync( bool authenticate )
+        public async Task<IKernel> ConnectAsync()
         {
             var kernel = CreateKernel();
             Activate( kernel );
-            await kernel.Get<ILantavoConnectionController>().ConnectionFinalizationTask.WaitAsync( TimeSpan.FromSeconds( 10 ) );
-            if( authenticate )
-            {
-                Assert.True( await kernel.Get<ILantavoUserAccountingController>().TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
-            }
+            await LogOnAdministratorAsync( kernel );
             return kernel;
+        }
+
+        /// <summary>
+        /// Waits until the kernel's connection reaches the server, then authenticates the seeded
+        /// Administrator.
+        /// </summary>
+        public static async Task LogOnAdministratorAsync( IKernel kernel )
+        {
+            await UsersJobTests.Until( () => kernel.Get<ILantavoConnectionController>().IsLoggedOn );
+            Assert.True( await kernel.Get<ILantavoUserAccountingController>().TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
         }
     }
 }

@@ -122,7 +122,7 @@ namespace De.Lantavo.TrackSystem.Tests
 
                 // The others are inactive in the editor only, so this is the last active entry; the
                 // field's restriction (Optional) needs no active items, so nobody is asked.
-                foreach( var other in vm.EditorEntries.Where( e => e != saved ) )
+                foreach ( var other in vm.EditorEntries.Where( e => e != saved ) )
                     other.Item.IsActive = false;
                 // The toggle changes the listed item at once; the reload tells that the server has it.
                 var updated = Raised( h => container.ItemsUpdatedSuccessfully += h, h => container.ItemsUpdatedSuccessfully -= h );

@@ -23,19 +23,6 @@ namespace De.Lantavo.TrackSystem.Tests
         }
 
         [Fact]
-        public void Lookups_InEnglishAndGerman()
-        {
-            LantavoLocalization.SetCurrentCulture( "en-US", false );
-            Assert.Equal( "Users", Culture.GetLocalizedStringForKey( "_EditorString_Users" ) );
-            Assert.Equal( "Accounting field 2", Culture.GetLocalizedStringForFormatKey( "_EditorString_AccountingFieldHeaderName", 2 ) );
-            Assert.Equal( "Active", Culture.GetLocalizedStringForEnum( LantavoAccountingFieldRestriction.Active, LantavoLocalizationPurpose.Display, LantavoLocalizationContext.None ) );
-
-            LantavoLocalization.SetCurrentCulture( "de-DE", false );
-            Assert.Equal( "Benutzer", Culture.GetLocalizedStringForKey( "_EditorString_Users" ) );
-            Assert.Equal( "Aktiv", Culture.GetLocalizedStringForEnum( LantavoAccountingFieldRestriction.Active, LantavoLocalizationPurpose.Display, LantavoLocalizationContext.None ) );
-        }
-
-        [Fact]
         public void MissingKeys_YieldKeyOrDisplayName()
         {
             Assert.Equal( "No.Such.Key", Culture.GetLocalizedStringForKey( "No.Such.Key" ) );

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.Json;
 
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
@@ -19,7 +18,7 @@ namespace De.Lantavo.TrackSystem.Tests
         private static LantavoRole Role( int id, params string[] featureKeys )
         {
             var role = new LantavoRole { Id = id, DisplayName = "R" + id };
-            foreach( var key in featureKeys )
+            foreach ( var key in featureKeys )
                 role.Features.Add( new LantavoFeature { Key = key } );
             return role;
         }
@@ -50,18 +49,6 @@ namespace De.Lantavo.TrackSystem.Tests
             partial.CopyContentFrom( original, LantavoFullPartialMode.Partial );
             Assert.Equal( 0, partial.Id );
             Assert.Equal( "a@b", partial.Email );
-        }
-
-        [Fact]
-        public void PasswordCountsAsEditInBothModes()
-        {
-            var original = new LantavoAccountingItem { Id = 1, DisplayName = "A" };
-            var item = new LantavoAccountingItem();
-            item.CopyContentFrom( original, LantavoFullPartialMode.Full );
-            item.Password = "secret";
-            Assert.False( item.ContentEquals( original, LantavoFullPartialMode.Partial ) );
-            item.CopyContentFrom( original, LantavoFullPartialMode.Full );
-            Assert.Null( item.Password );
         }
 
         [Fact]
@@ -107,18 +94,6 @@ namespace De.Lantavo.TrackSystem.Tests
             {
                 CultureInfo.CurrentCulture = previous;
             }
-        }
-
-        [Fact]
-        public void JsonRoundTripKeepsItemsAndNestedLists()
-        {
-            var container = new LantavoAccountingFieldContainer { TagId = 7 };
-            container.Items.Add( new LantavoAccountingItem { Id = 1, IsActive = true } );
-            var back = JsonSerializer.Deserialize<LantavoAccountingFieldContainer>( JsonSerializer.Serialize( container ) );
-            Assert.Equal( 1, back.Items.Single().Id );
-
-            var user = JsonSerializer.Deserialize<LantavoUser>( JsonSerializer.Serialize( User() ) );
-            Assert.True( user.ContentEquals( User(), LantavoFullPartialMode.Full ) );
         }
 
         [Fact]

@@ -33,12 +33,6 @@ namespace De.Lantavo.TrackSystem.Tests
 
         private ILantavoUserAccountingController Accounting => _fixture.UserAccountingController;
 
-        private async Task LogOnAdministrator()
-        {
-            await Until( () => _fixture.Kernel.Get<ILantavoConnectionController>().IsLoggedOn );
-            Assert.True( await Accounting.TryAuthenticateUserAsync( new LantavoCredential { Identifier = "Administrator", Password = "admin" } ) );
-        }
-
         [Fact]
         public async Task DomainSetting_SaveReachesController_CheckOpensLdapPort()
         {
@@ -71,7 +65,7 @@ namespace De.Lantavo.TrackSystem.Tests
                 {
                     listener.Start();
                 }
-                catch( SocketException )
+                catch ( SocketException )
                 {
                     listener = null;
                 }
@@ -79,7 +73,7 @@ namespace De.Lantavo.TrackSystem.Tests
                 {
                     item.DomainUseSsl = false;
                     Assert.Equal( LantavoConnectionTestState.Unknown, vm.CheckDomainConnectionCommandStatus );
-                    if( listener != null )
+                    if ( listener != null )
                     {
                         vm.CheckDomainConnectionCommand.Execute( null );
                         await Until( () => vm.CheckDomainConnectionCommandStatus == LantavoConnectionTestState.IsOk );
@@ -200,13 +194,13 @@ namespace De.Lantavo.TrackSystem.Tests
             finally
             {
                 setting.SetActiveConnectionSetting( "Test" );
-                await LogOnAdministrator();
+                await LantavoTestServer.LogOnAdministratorAsync( _fixture.Kernel );
             }
             Assert.True( vm.IsLoggedOn );
         }
 
         [Fact]
-        public async Task LogOnAndOff_FeaturesFollowClaims()
+        public async Task LogOn_FeaturesFollowClaims()
         {
             var logOn = LantavoTrackViewModelLocator.LogOnViewModelStatic;
             var domain = LantavoTrackViewModelLocator.DomainSettingViewModelStatic;
@@ -225,15 +219,6 @@ namespace De.Lantavo.TrackSystem.Tests
                 Assert.Null( logOn.Password );
                 Assert.False( domain.IsFeatureEnabled );
                 Assert.True( status.IsFeatureEnabled );
-
-                await logOn.LogOffCommand.ExecuteAsync( null );
-                Assert.False( logOn.IsLoggedOn );
-                Assert.False( status.IsFeatureEnabled );
-                // the session is gone on the server too
-                var refused = 0;
-                Accounting.UserAuthenticationRequired += ( s, e ) => refused++;
-                await Assert.ThrowsAsync<HttpRequestException>( () => Accounting.CheckDomainConnectionAsync( new LantavoDomainSetting() ) );
-                Assert.Equal( 1, refused );
             }
             finally
             {
@@ -260,7 +245,7 @@ namespace De.Lantavo.TrackSystem.Tests
             finally
             {
                 WeakReferenceMessenger.Default.UnregisterAll( recipient );
-                await LogOnAdministrator();
+                await LantavoTestServer.LogOnAdministratorAsync( _fixture.Kernel );
             }
         }
 
@@ -296,7 +281,7 @@ namespace De.Lantavo.TrackSystem.Tests
             }
             finally
             {
-                await LogOnAdministrator();
+                await LantavoTestServer.LogOnAdministratorAsync( _fixture.Kernel );
             }
         }
 

@@ -25,6 +25,7 @@ namespace De.Lantavo.TrackSystem.Tests
 
         /// <summary>
         /// Waits up to 15 s until the condition holds; a list changed meanwhile counts as not yet.
+        /// The wait resumes on no context, so it may also be waited for blocking.
         /// </summary>
         internal static async Task Until( Func<bool> condition )
         {
@@ -40,7 +41,7 @@ namespace De.Lantavo.TrackSystem.Tests
                 catch ( InvalidOperationException )
                 {
                 }
-                await Task.Delay( 100 );
+                await Task.Delay( 100 ).ConfigureAwait( false );
             }
             Assert.Fail( "The condition did not hold within 15 s." );
         }

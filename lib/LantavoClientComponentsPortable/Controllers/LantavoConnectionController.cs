@@ -138,18 +138,6 @@ namespace LantavoClientComponentsPortable.Controllers
         }
 
         /// <summary>
-        /// Ends the session on the server, if there is one.
-        /// </summary>
-        internal async Task EndSessionAsync()
-        {
-            if( _sessionToken != null )
-            {
-                await SendAsync<bool>( HttpMethod.Post, "api/logoff" );
-                _sessionToken = null;
-            }
-        }
-
-        /// <summary>
         /// Sends the body as JSON to the path on the active connection's server and reads the
         /// answer. A refusal with 401 raises UserAuthenticationRequired; every failure throws
         /// HttpRequestException.

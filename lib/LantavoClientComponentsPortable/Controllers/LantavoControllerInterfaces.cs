@@ -104,11 +104,6 @@ namespace De.Lantavo.Client.Common.Controllers
         event EventHandler UserAuthenticationRequired;
 
         Task<bool> TryAuthenticateUserAsync( LantavoCredential credential );
-
-        /// <summary>
-        /// Ends the user's session on the server; Authentication becomes null.
-        /// </summary>
-        Task LogOffAsync();
         Task<bool> UpdateSettingAsync( LantavoUserAccountingSetting setting );
         Task<bool> CheckDomainConnectionAsync( LantavoDomainSetting setting );
         Task InstallCertificateAsync( string fileName );

@@ -133,12 +133,6 @@ namespace LantavoClientComponentsPortable.Controllers
             return true;
         }
 
-        public async Task LogOffAsync()
-        {
-            await _connection.EndSessionAsync();
-            Authentication = null;
-        }
-
         /// <summary>
         /// Sends the changes (null values and invalid dictionaries are left as they are), then
         /// reloads the settings and the accounting fields.

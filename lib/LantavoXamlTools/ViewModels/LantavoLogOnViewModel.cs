@@ -27,7 +27,6 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
             _userAccountingController.PropertyChanged += UserAccountingController_PropertyChanged;
             _userAccountingController.UserAuthenticationRequired += UserAccountingController_UserAuthenticationRequired;
             LogOnCommand = new AsyncRelayCommand( LogOnAsync, () => !string.IsNullOrWhiteSpace( UserName ) );
-            LogOffCommand = new AsyncRelayCommand( _userAccountingController.LogOffAsync );
         }
 
         /// <summary>
@@ -103,11 +102,6 @@ namespace De.Lantavo.Client.XamlTools.ViewModels
         }
 
         public AsyncRelayCommand LogOnCommand { get; }
-
-        /// <summary>
-        /// Ends the session of the authenticated user.
-        /// </summary>
-        public AsyncRelayCommand LogOffCommand { get; }
 
         public override void Cleanup()
         {
