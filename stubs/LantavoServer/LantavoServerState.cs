@@ -112,20 +112,20 @@ namespace De.Lantavo.Server
         /// <summary>
         /// A user's roles are taken by Id.
         /// </summary>
-        public List<(int, bool)> SaveUsers( List<LantavoUser> users ) => Locked( () => Save( Users, users, x => x.AllowRename, ( target, user, isNew ) =>
+        public List<(int, bool)> SaveUsers( List<LantavoUser> users ) => Locked( () => Save( Users, users, x => x.AllowRename, ( target, user ) =>
         {
             CopyKeepingPassword( target, user );
             ResolveRoles( target );
         } ) );
 
-        public List<(int, bool)> SaveRoles( List<LantavoRole> roles ) => Locked( () => Save( Roles, roles, x => x.AllowRename, ( target, role, isNew ) =>
+        public List<(int, bool)> SaveRoles( List<LantavoRole> roles ) => Locked( () => Save( Roles, roles, x => x.AllowRename, ( target, role ) =>
         {
             target.CopyContentFrom( role, LantavoFullPartialMode.Partial );
             ResolveFeatures( target );
         } ) );
 
         public List<(int, bool)> SaveAccountingItems( int tagId, List<LantavoAccountingItem> items ) => Locked( () =>
-            Save( Field( tagId ).Items, items, x => true, ( target, item, isNew ) => CopyKeepingPassword( target, item ) ) );
+            Save( Field( tagId ).Items, items, x => true, ( target, item ) => CopyKeepingPassword( target, item ) ) );
 
         public List<(int, bool)> DeleteUsers( List<int> ids ) => Locked( () => Delete( Users, ids ) );
 
@@ -246,7 +246,7 @@ namespace De.Lantavo.Server
         /// An item is saved if its name is not empty and not taken, it is new (Id 0 or below; it
         /// gets the next Id) or known, and a known item that may not be renamed keeps its name.
         /// </summary>
-        private static List<(int, bool)> Save<T>( IList<T> list, List<T> items, Func<T, bool> allowRename, Action<T, T, bool> apply )
+        private static List<(int, bool)> Save<T>( IList<T> list, List<T> items, Func<T, bool> allowRename, Action<T, T> apply )
             where T : LantavoAccountingItemBase, new()
         {
             var results = new List<(int, bool)>();
@@ -259,7 +259,7 @@ namespace De.Lantavo.Server
                 if( saved )
                 {
                     var target = known ?? new T { Id = list.Select( x => x.Id ).DefaultIfEmpty().Max() + 1 };
-                    apply( target, item, known == null );
+                    apply( target, item );
                     if( known == null )
                     {
                         list.Add( target );
