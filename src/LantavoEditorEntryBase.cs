@@ -208,7 +208,7 @@ namespace De.Lantavo.TrackSystem
                 return false;
             // With no names passed, any invalid property counts; otherwise only the named ones are
             // considered.
-            if( propertyNames == null )
+            if( propertyNames.IsNullOrEmpty() )
                 return invalidProperties.Any();
             return invalidProperties.Intersect( propertyNames ).Any();
         }

@@ -70,8 +70,9 @@ namespace De.Lantavo.TrackSystem
                 return 1;
 
             int cmpKey = this.Key.CompareTo(other.Key);
+            // A null Value ranks below any other Value, as null pairs do in the operators.
             if (cmpKey == 0)
-                cmpKey = this.Value.CompareTo(other.Value);
+                cmpKey = this.Value == null ? (other.Value == null ? 0 : -1) : this.Value.CompareTo(other.Value);
 
             return cmpKey;
         }

@@ -98,8 +98,9 @@ public class LantavoTrackViewModelLocator
 
     /// <summary>
     /// The main view model is released first, then the setting screens, the user, role and group
-    /// lists, the log-on screens and the server views. Each Clear call does nothing when its screen
-    /// was never created, so this is safe to call at any time.
+    /// lists, the log-on screens, the server views, the user import and the connection setting
+    /// windows. Each Clear call does nothing when its screen was never created, so this is safe to
+    /// call at any time.
     /// </summary>
     public static void Cleanup()
     {
@@ -118,6 +119,10 @@ public class LantavoTrackViewModelLocator
 
         ClearServerStatusViewModel();
         ClearServerConnectionViewModel();
+
+        ClearUserImportViewModel();
+        ClearClientConnectionSettingWindowViewModel();
+        ClearClientConnectionSettingControlViewModel();
     }
 
     /// <summary>
@@ -789,6 +794,17 @@ public class LantavoTrackViewModelLocator
             _userImportViewModel = Kernel.Get<LantavoUserImportViewModel>();
 
             RegisterFeature(_userImportViewModel);
+        }
+    }
+
+    private static void ClearUserImportViewModel()
+    {
+        if (_userImportViewModel is not null)
+        {
+            _userImportViewModel.Cleanup();
+
+            UnregisterFeature(_userImportViewModel);
+            _userImportViewModel = null;
         }
     }
 

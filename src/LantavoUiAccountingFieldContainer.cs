@@ -180,7 +180,7 @@ namespace De.Lantavo.TrackSystem
         /// Removing the handler from the previous container first means at most one container can
         /// raise update events into this instance.
         /// </summary>
-        private void InstallAccountingFieldContainer( LantavoAccountingFieldContainer accountingFieldContainer )
+        internal void InstallAccountingFieldContainer( LantavoAccountingFieldContainer accountingFieldContainer )
         {
             if( _accountingFieldContainer != null )
                 _accountingFieldContainer.ActiveItemsUpdatedSuccessfully -= AccountingFieldContainer_ActiveItemsUpdatedSuccessfully;

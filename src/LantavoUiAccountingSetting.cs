@@ -107,9 +107,12 @@ namespace De.Lantavo.TrackSystem
                 ClearAccountingAfterSubmitScan = other.ClearAccountingAfterSubmitScan;
 				var containerCount = other.AccountingFieldContainers.Count;
                 // Trims the list from the end down to the other list's count, so the remaining
-                // positions keep their specifiers.
+                // positions keep their specifiers; a removed container stops listening to its source.
                 for( var specifier = AccountingFieldContainers.Count - 1; specifier >= containerCount; specifier-- )
+                {
+                    AccountingFieldContainers[specifier].InstallAccountingFieldContainer( null );
                     AccountingFieldContainers.RemoveAt( specifier );
+                }
                 // New containers get position plus one, for example index 2 becomes specifier 3.
                 for( var specifier = AccountingFieldContainers.Count; specifier < containerCount; specifier++ )
                     AccountingFieldContainers.Add( new LantavoUiAccountingFieldContainer( specifier + 1 ) );

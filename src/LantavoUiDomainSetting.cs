@@ -23,6 +23,7 @@ namespace De.Lantavo.TrackSystem
                 if (_isInDomain == value)
                     return;
                 _isInDomain = value;
+                OnPropertyChanged();
                 // Switching domain membership toggles the enabled flags of the connection fields.
                 // The flags do not take part in copying or equality.
                 UpdateIsInDomain();

@@ -104,22 +104,21 @@ namespace De.Lantavo.TrackSystem
         #region Implementation of ILantavoCompareWith<in LantavoUiGroupRolePair>
 
         /// <summary>
-        /// Orders first by group name, then by resolved role name, using ordinal comparison. Note
-        /// that a null value on the other side sorts this one after it even when both are null; in
-        /// that case the result is 1, not 0.
+        /// Orders first by group name, then by resolved role name, using ordinal comparison. A null
+        /// value sorts before any other, and two null values are equal.
         /// </summary>
         public int CompareWith(LantavoUiGroupRolePair other)
         {
             if (other == null)
                 return 1;
 
-            int groupCompare = other.GroupName == null ? 1
+            int groupCompare = other.GroupName == null ? (GroupName == null ? 0 : 1)
                 : GroupName == null ? -1
                 : string.CompareOrdinal(GroupName, other.GroupName);
 
             string thisRoleName = ResolveRoleName();
             string otherRoleName = other.ResolveRoleName();
-            int roleCompare = otherRoleName == null ? 1
+            int roleCompare = otherRoleName == null ? (thisRoleName == null ? 0 : 1)
                 : thisRoleName == null ? -1
                 : string.CompareOrdinal(thisRoleName, otherRoleName);
 

@@ -72,6 +72,7 @@ namespace De.Lantavo.TrackSystem.Tests
             vm.SaveEntriesActivatedCommand.Execute( null );
             Assert.False( entry.IsValid );
             Assert.Contains( "DisplayName", entry.InvalidProperties );
+            Assert.True( entry.HasAnyInvalidItemProperties() );
             Assert.Contains( entry, vm.EditorEntries );
             vm.ResetDirtyIssues();
             Assert.DoesNotContain( entry, vm.EditorEntries );

@@ -97,6 +97,18 @@ namespace De.Lantavo.TrackSystem.Tests
         }
 
         [Fact]
+        public void PairsWithoutValueOrRoleCompareEqualToTheirLikes()
+        {
+            var keyOnly = new LantavoObservableKeyValuePair<string, string>( "k" );
+            Assert.Equal( 0, keyOnly.CompareTo( new LantavoObservableKeyValuePair<string, string>( "k" ) ) );
+            Assert.True( keyOnly < new LantavoObservableKeyValuePair<string, string>( "k", "v" ) );
+
+            Assert.Equal( new LantavoUiGroupRolePair { GroupName = "G" }, new LantavoUiGroupRolePair { GroupName = "G" } );
+            Assert.Equal( 0, new LantavoUiGroupRolePair().CompareWith( new LantavoUiGroupRolePair() ) );
+            Assert.True( new LantavoUiGroupRolePair().CompareWith( new LantavoUiGroupRolePair { GroupName = "G" } ) < 0 );
+        }
+
+        [Fact]
         public void OnlyNullIsAnInvalidPassword()
         {
             var item = new LantavoAccountingItem();
