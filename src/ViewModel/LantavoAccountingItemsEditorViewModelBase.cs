@@ -46,9 +46,10 @@ namespace De.Lantavo.TrackSystem.ViewModel
         /// </summary>
         public RelayCommand SaveEntriesActivatedCommand => _saveEntriesActivatedCommand ?? (_saveEntriesActivatedCommand = new RelayCommand(async () =>
         {
-            // The busy flag only feeds the enabled calculation; it does not stop the command from
-            // running twice.
+            // The busy flag only feeds the enabled calculation, which runs when it is set and
+            // cleared; it does not stop a direct second call.
             _saveEntriesActivatedCommandBusy = true;
+            CalculateSaveEntriesActivatedCommandEnabled();
             try
             {
                 using (new LantavoWaitCurser())
@@ -71,6 +72,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
             finally
             {
                 _saveEntriesActivatedCommandBusy = false;
+                CalculateSaveEntriesActivatedCommandEnabled();
             }
         }));
 
@@ -112,6 +114,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         public RelayCommand SaveEntriesInactivatedCommand => _saveEntriesInactivatedCommand ?? (_saveEntriesInactivatedCommand = new RelayCommand(async () =>
         {
             _saveEntriesInactivatedCommandBusy = true;
+            CalculateSaveEntriesInactivatedCommandEnabled();
             try
             {
                 using (new LantavoWaitCurser())
@@ -130,6 +133,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
             finally
             {
                 _saveEntriesInactivatedCommandBusy = false;
+                CalculateSaveEntriesInactivatedCommandEnabled();
             }
         }));
 

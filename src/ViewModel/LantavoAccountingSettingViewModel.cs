@@ -303,16 +303,22 @@ namespace De.Lantavo.TrackSystem.ViewModel
                 }
             }
 
-            // First and second slots are reassigned only when enough wrappers exist; after a
-            // removal leaves fewer, the slot keeps its earlier wrapper instead of going back to
-            // the fallback.
+            // A slot without a wrapper goes back to its fallback.
             if (FieldContainerWrappers.Count > 0)
             {
                 FirstAccountingFieldContainerWrapper = FieldContainerWrappers[0];
             }
+            else
+            {
+                FirstAccountingFieldContainerWrapper = null;
+            }
             if (FieldContainerWrappers.Count > 1)
             {
                 SecondAccountingFieldContainerWrapper = FieldContainerWrappers[1];
+            }
+            else
+            {
+                SecondAccountingFieldContainerWrapper = null;
             }
         }
 
@@ -375,7 +381,9 @@ namespace De.Lantavo.TrackSystem.ViewModel
             try
             {
                 // Handled on the dispatcher because FieldContainerWrappers is bound to the view;
-                // exceptions inside the queued work are not caught by this try.
+                // exceptions inside the queued work are not caught by this try. The fields are
+                // taken now, as a reset leaves them, so later changes come with their own events.
+                var fields = UserAccountingController.AccountingFields.ToArray();
                 LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
                 {
                     switch (e.Action)
@@ -387,12 +395,12 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                 e.OldItems?.OfType<LantavoAccountingFieldContainer>(),
 								e.NewItems?.OfType<LantavoAccountingFieldContainer>());
                             break;
-						// A reset carries no old items, so every current wrapper is dropped; the
-						// fields still present are not re-added here.
+						// A reset carries no old items, so every current wrapper is dropped and
+						// the fields still present get new ones.
 						case NotifyCollectionChangedAction.Reset:
 	                        HandleAccountingFieldsChanged(
 		                        FieldContainerWrappers.Select(w => w.Container).ToArray(),
-								null);
+								fields);
 				            break;
 						// A move keeps the same containers, so wrappers stay as they are even
 						// though their numbers may no longer match positions.

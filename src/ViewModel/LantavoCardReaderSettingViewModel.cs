@@ -72,7 +72,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                             OriginalItem.KeyMode,
                             OriginalItem.KeyA,
                             OriginalItem.KeyB)
-                            .ConfigureAwait(false);
+                            .ConfigureAwait(true);
 
                         ScanCardResult = readerResult;
                     }

@@ -282,6 +282,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 							catch (Exception ex)
 							{
 								LantavoTracer.TraceException(ex);
+								JoiningAndLeavingDomainApplyCommandStatus = LantavoConnectionTestState.IsError;
 							}
 						}
 					}));
@@ -709,6 +710,11 @@ namespace De.Lantavo.TrackSystem.ViewModel
 				{
 					case nameof(DomainJoined):
 						DomainJoinedChanged();
+						CalculateJoiningAndLeavingDomainApplyCommandEnabled();
+						break;
+
+					case nameof(CheckDomainConnectionCommandStatus):
+						CalculateCheckDomainConnectionCommandEnabled();
 						break;
 
 					case nameof(DomainName):

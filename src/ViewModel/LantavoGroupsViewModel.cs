@@ -20,12 +20,13 @@ namespace De.Lantavo.TrackSystem.ViewModel
         {
             get
             {
-                // The busy flag is set before the await and cleared in finally, so
-                // CalculateSaveEntriesCommandEnabled reports the command as disabled for the whole
-                // save, even when it throws.
+                // The busy flag is set before the await and cleared in finally, and
+                // CalculateSaveEntriesCommandEnabled runs each time, so the command shows as
+                // disabled for the whole save, even when it throws.
                 return _saveEntriesCommand ??= new RelayCommand( async () =>
                 {
                     _saveEntriesCommandBusy = true;
+                    CalculateSaveEntriesCommandEnabled();
                     try
                     {
                         using var waitCurser = new LantavoWaitCurser();
@@ -47,6 +48,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                     finally
                     {
                         _saveEntriesCommandBusy= false;
+                        CalculateSaveEntriesCommandEnabled();
                     }
 
                 });
@@ -88,7 +90,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
         {
             // The groups subscriptions are made before the first UpdateGroups call and the roles
             // ones before UpdateAvailableRoles. At construction AvailableRoles is still empty, so
-            // the first pairs get a null Role and keep the raw name in AlternateRoleName.
+            // the first pairs get a null Role and keep the raw name in AlternateRoleName until
+            // UpdateAvailableRoles builds them again with the roles.
             UserAccountingController.DomainGroupToRoleDictionaryUpdated += UserAccountingController_DomainGroupToRoleDictionaryUpdated;
             UserAccountingController.DomainGroupsUpdated += UserAccountingController_DomainGroupsUpdated;
             UpdateGroups();
@@ -199,6 +202,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
             // check does not depend on the current culture.
             AvailableRoles.ReplaceCollection(UserAccountingController.AvailableRoles.Where(r => r.DisplayName != "ServiceTechnician"));
             ReorderAvailableRoles();
+            // The pairs resolve their roles from AvailableRoles.
+            UpdateGroups();
         }
 
         private void ReorderAvailableRoles()

@@ -54,13 +54,18 @@ namespace De.Lantavo.TrackSystem.ViewModel
                             (TItem Item, bool Succeeded) parsed = convertFromLine(readLine, currentFirstSeparator, currentSecondSeparator);
                             // Without a "sep=" header, a first line that fails to parse with ','
                             // is retried with the culture's list separator, which then stays in
-                            // force for the rest of the file. The header line itself is never
-                            // parsed as data.
+                            // force for the rest of the file if the retry parses; else ',' stays.
+                            // The header line itself is never parsed as data.
                             if (firstLine && parsed.Item1 == null)
                             {
                                 currentFirstSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
                                 currentSecondSeparator = GetOtherSeparator(currentFirstSeparator);
                                 parsed = convertFromLine(readLine, currentFirstSeparator, currentSecondSeparator);
+                                if (parsed.Item1 == null)
+                                {
+                                    currentFirstSeparator = FIRST_SEPARATOR;
+                                    currentSecondSeparator = GetOtherSeparator(currentFirstSeparator);
+                                }
                             }
                             if (parsed.Item1 != null)
                             {

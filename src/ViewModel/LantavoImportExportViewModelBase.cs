@@ -86,8 +86,9 @@ namespace De.Lantavo.TrackSystem.ViewModel
         public RelayCommand<bool> ImportItemsCommand => _importItemsCommand ?? (_importItemsCommand = new RelayCommand<bool>(
             async (bool overwrite) =>
             {
-                // Set before the await so that CanExecute reports false while this import runs;
-                // the flag is a plain bool and only the UI thread writes it.
+                // Set before the await so that CanExecute reports false while this import runs,
+                // until it offers its cancel: then a second call cancels it. The flag is a plain
+                // bool and only the UI thread writes it.
                 _importItemsCommandBusy = true;
 
                 try
@@ -112,7 +113,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                     _importItemsCommandBusy = false;
                 }
             },
-            (bool overwrite) => ImportItemsActionPossible() && !_importItemsCommandBusy));
+            (bool overwrite) => ImportItemsActionPossible() && (!_importItemsCommandBusy || _importItemsActionCancellationTokenSource != null)));
 
         /// <summary>
         /// Export items command.
@@ -120,6 +121,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         public RelayCommand ExportItemsCommand => _exportItemsCommand ?? (_exportItemsCommand = new RelayCommand(
             async () =>
             {
+                // As for the import: while the export offers its cancel, a second call cancels it.
                 _exportItemsCommandBusy = true;
 
                 try
@@ -138,7 +140,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                     _exportItemsCommandBusy = false;
                 }
             },
-            () => ExportItemsActionPossible() && !_exportItemsCommandBusy));
+            () => ExportItemsActionPossible() && (!_exportItemsCommandBusy || _exportItemsActionCancellationTokenSource != null)));
 
         /// <summary>
         /// Gets a value indicating whether the system is currently busy with importing or exporting.

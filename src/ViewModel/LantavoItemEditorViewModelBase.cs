@@ -138,6 +138,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                         // SaveEntryCommand has no CanExecute delegate; views gate it through
                         // SaveEntryCommandEnabled, which reads this flag.
                         _saveEntyCommandBusy = true;
+                        CalculateSaveEntryCommandEnabled();
 
                         try
                         {
@@ -160,6 +161,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                         finally
                         {
                             _saveEntyCommandBusy = false;
+                            CalculateSaveEntryCommandEnabled();
                         }
                     }));
             }
@@ -183,8 +185,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
         protected void CalculateSaveEntryCommandEnabled()
         {
-            // The value is recomputed only when IsEdited changes, so it does not refresh by itself
-            // when the busy flag clears.
+            // Recomputed when IsEdited changes and when a save starts or ends.
             SaveEntryCommandEnabled = CanSaveEntry() && !_saveEntyCommandBusy;
         }
 

@@ -61,13 +61,11 @@ namespace De.Lantavo.TrackSystem.ViewModel {
               candidates.Length
             );
           }
-          // Detached while rebuilding so the Clear and re-add raise no per-item notifications; the
-          // single HandleSelectedEntriesCollectionChanged call below recomputes counts and flags
-          // once.
+          // Detached while rebuilding so the Clear and re-add raise no per-item notifications;
+          // AddEditorEntries attaches the handler again.
           SelectedEntries.CollectionChanged -= this.SelectedEntries_CollectionChanged;
           this.SelectedEntries.Clear();
           this.AddEditorEntries(entList, onlySelect: true);
-          SelectedEntries.CollectionChanged += this.SelectedEntries_CollectionChanged;
           this.HandleSelectedEntriesCollectionChanged();
         }
       }
@@ -131,9 +129,10 @@ namespace De.Lantavo.TrackSystem.ViewModel {
       get => _deleteEntriesCommand
         ?? (_deleteEntriesCommand = new RelayCommand(
           async () => {
-            // The busy flag is read only by CalculateDeleteEntriesCommandEnabled; it is not
-            // recomputed here, so the enabled state changes only when that method runs next.
+            // The busy flag is read only by CalculateDeleteEntriesCommandEnabled, which runs when
+            // it is set and cleared.
             _deleteEntriesCommandBusy = true;
+            CalculateDeleteEntriesCommandEnabled();
             try {
               using(new LantavoWaitCurser()) {
                 // ConfigureAwait(true) keeps the continuation on the UI thread, which the
@@ -154,6 +153,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
               LantavoTracer.TraceException(ex);
             } finally {
               _deleteEntriesCommandBusy = false;
+              CalculateDeleteEntriesCommandEnabled();
             }
           }
         ));
@@ -313,11 +313,12 @@ namespace De.Lantavo.TrackSystem.ViewModel {
 
     /// <summary>
     /// Runs once. Stays uninitialized, and may be retried, if the derived class returns no
-    /// reference or AdditionalInitialize returns false; the event handler is attached on every such
-    /// retry.
+    /// reference or AdditionalInitialize returns false; a retry attaches the event handler only
+    /// once.
     /// </summary>
     public void Initialize() {
       if(!this._isInitialized) {
+        VisibleItemsReferenceUpdatedSuccessfully -= This_VisibleItemsReferenceUpdatedSuccessfully;
         VisibleItemsReferenceUpdatedSuccessfully += This_VisibleItemsReferenceUpdatedSuccessfully;
 
         this._visibleItemsReference = this.ProvideVisibleItemsReference();
@@ -410,6 +411,8 @@ namespace De.Lantavo.TrackSystem.ViewModel {
       this.CalculateSelectAllCommandEnabled();
       this.CalculateSelectNoneCommandEnabled();
       this.CalculateSelectInvertCommandEnabled();
+      this.CalculateDeleteEntriesCommandEnabled();
+      this.CalculateResetEntriesForSelectedEnabled();
     }
 
     protected virtual bool AdditionalInitialize() => true;
@@ -632,8 +635,8 @@ namespace De.Lantavo.TrackSystem.ViewModel {
 
       this.SelectedEntries.CollectionChanged -= this.SelectedEntries_CollectionChanged;
       this.SelectedEntries.Clear();
+      // AddEditorEntries attaches the handler again.
       this.AddEditorEntries(entries, true);
-      this.SelectedEntries.CollectionChanged += this.SelectedEntries_CollectionChanged;
       this.HandleSelectedEntriesCollectionChanged();
     }
 

@@ -40,7 +40,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
 				{
 					if (role?.Features != null)
 					{
-						role.Features.ClearAndAdd(AvailableFeatures);
+						// Features that are not offered, such as "Activated", stay as they are.
+						role.Features.ClearAndAdd(AvailableFeatures.Concat(role.Features.Where(f => AvailableFeatures.All(a => a.Key != f.Key))));
 					}
 				}
 				catch (Exception ex)
@@ -61,7 +62,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 				{
 					if (role?.Features != null)
 					{
-						role.Features.Clear();
+						role.Features.ClearAndAdd(role.Features.Where(f => AvailableFeatures.All(a => a.Key != f.Key)));
 					}
 				}
 				catch (Exception ex)

@@ -44,6 +44,15 @@ namespace De.Lantavo.TrackSystem.ViewModel
 			UpdateStandaloneConnection();
 		}
 
+		/// <summary>
+		/// Stops the polling, so the dispatcher no longer keeps this view model alive.
+		/// </summary>
+		public override void Cleanup()
+		{
+			_updateStandaloneConnectionTimer.Stop();
+			base.Cleanup();
+		}
+
 		#endregion
 
 		#region Event-Handling

@@ -171,7 +171,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 					else
 						directorySearcher.Filter =
 							"(&(!(userAccountControl:1.2.840.113556.1.4.803:=2))(objectCategory=user)" + '(' + filterAttribute + "))";
-					var directorySearchResults = directorySearcher.FindAll();
+					using var directorySearchResults = directorySearcher.FindAll();
 
 					foreach (SearchResult directorySearchResult in directorySearchResults)
 					{

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common.Controllers;
@@ -43,6 +44,8 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.True( entry.Item.AllowRename );
             entry.Item.DisplayName = name;
             vm.DeselectAllFeaturesCommand.Execute( entry.Item );
+            // Select and deselect all leave the features that are not offered.
+            Assert.Equal( new[] { "Activated" }, entry.Item.Features.Select( f => f.Key ) );
             entry.Item.Features.Add( vm.AvailableFeatures.Single( f => f.Key == "CadClient" ) );
             vm.SaveEntriesActivatedCommand.Execute( null );
             await Until( () => vm.EditorEntries.Any( e => !e.IsNew && e.Item.DisplayName == name ) );
@@ -53,6 +56,7 @@ namespace De.Lantavo.TrackSystem.Tests
             var saved = vm.EditorEntries.Single( e => e.Item.DisplayName == name );
             vm.SelectAllFeaturesCommand.Execute( saved.Item );
             Assert.True( saved.IsEdited );
+            Assert.Contains( saved.Item.Features, f => f.Key == "Activated" );
             vm.SaveEntriesActivatedCommand.Execute( null );
             await Until( () => vm.AvailableFeatures.All( f => _controller.AvailableRoles.Single( r => r.DisplayName == name ).Features.Any( x => x.Key == f.Key ) ) );
 
@@ -89,6 +93,21 @@ namespace De.Lantavo.TrackSystem.Tests
             Assert.Contains( _controller.AvailableRoles, r => r.DisplayName == "User" );
             Assert.DoesNotContain( _controller.AvailableRoles, r => r.DisplayName == name );
             Assert.True( user.IsEdited );
+
+            // Selecting updates the reset-for-selected state; whatever set the selection, a change
+            // of it is handled once.
+            vm.BindableSelectedEntries = new[] { user };
+            Assert.True( vm.ResetEntriesForSelectedEnabled );
+            var handled = 0;
+            PropertyChangedEventHandler counter = ( s, e ) => handled += e.PropertyName == nameof( vm.BindableSelectedEntries ) ? 1 : 0;
+            vm.PropertyChanged += counter;
+            vm.SelectedEntries.Remove( user );
+            Assert.Equal( 1, handled );
+            vm.SelectNoneCommand.Execute( null );
+            handled = 0;
+            vm.SelectedEntries.Add( user );
+            vm.PropertyChanged -= counter;
+            Assert.Equal( 1, handled );
             vm.ResetEntriesCommand.Execute( false );
             Assert.Equal( "User", user.Item.DisplayName );
             Assert.False( user.IsEdited );
@@ -171,6 +190,8 @@ namespace De.Lantavo.TrackSystem.Tests
         public async Task GroupsJob_AssignARoleToAGroup_SaveKeepsTheOtherGroupsEvenWithAHiddenRole()
         {
             var vm = LantavoTrackViewModelLocator.GroupsViewModelStatic;
+            // The pairs resolve the roles that were loaded before the list was built.
+            Assert.Same( vm.AvailableRoles.Single( r => r.DisplayName == "Administrator" ), vm.EditorEntries.Single( e => e.Item.GroupName == "Domain Admins" ).Item.Role );
             var original = _controller.DomainGroupToRoleDictionary.ToDictionary( x => x.Key, x => x.Value );
             // Another administrator maps a group to the role that the list doesn't offer.
             var hidden = new LantavoUserAccountingSetting { DomainGroupToRoleDictionary = { ["Domain Users"] = "ServiceTechnician" }, DomainGroupToRoleDictionaryIsValid = true };

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -47,6 +48,7 @@ namespace De.Lantavo.TrackSystem.Tests
                 item.DomainUseSsl = true;
                 item.DomainCardNumberFieldName = "employeeNumber";
                 vm.SaveEntryCommand.Execute( null );
+                Assert.False( vm.SaveEntryCommandEnabled );
                 await Until( () => Accounting.DomainAttributeToPropertyDictionary.TryGetValue( "employeeNumber", out var p ) && p == "CardNumber" );
                 Assert.Equal( ("127.0.0.1", "OU=Jobs,DC=example,DC=com", "binder", (LantavoSslUsage?)LantavoSslUsage.Mandatory),
                     (Accounting.DomainServerName, Accounting.DomainContainer, Accounting.DomainUserName, Accounting.DomainSslUsage) );
@@ -292,13 +294,17 @@ namespace De.Lantavo.TrackSystem.Tests
             var dir = Directory.CreateTempSubdirectory().FullName + "/";
             File.WriteAllText( dir + "r", $"JobRole{id},true,User administration;CAD client\n" );
             File.WriteAllText( dir + "u", $"sep=;\nJobUser{id};true;Doe;Jo;jo@example.com;42;;User,NoSuchRole;pw\n" );
-            File.WriteAllText( dir + "a", $"JobItem{id},false,\n" );
+            // a blank first line, where lists are separated by ';', leaves ',' in force
+            File.WriteAllText( dir + "a", $"\nJobItem{id},false,\n" );
 
             var roles = LantavoImportExportTools.TryImportFromCsv<LantavoRole>( dir + "r", null, ( line, first, second ) =>
                 LantavoImportExportTools.ConvertRoleFromLine( line, first, second, n => Accounting.AvailableFeatures.FirstOrDefault( x => x.DisplayName == n ) ) );
             var users = LantavoImportExportTools.TryImportFromCsv<LantavoUser>( dir + "u", null, ( line, first, second ) =>
                 LantavoImportExportTools.ConvertUserFromLine( line, first, second, n => Accounting.AvailableRoles.FirstOrDefault( x => x.DisplayName == n ) ) );
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo( "de-DE" );
             var items = LantavoImportExportTools.TryImportFromCsv<LantavoAccountingItem>( dir + "a", null, LantavoImportExportTools.ConvertAccountingItemFromLine );
+            CultureInfo.CurrentCulture = culture;
             Assert.True( roles.Succeeded && users.Succeeded && items.Succeeded );
             Assert.True( users.Warning );
 
