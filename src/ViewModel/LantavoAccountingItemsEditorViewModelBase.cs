@@ -84,12 +84,6 @@ namespace De.Lantavo.TrackSystem.ViewModel
             CalculateSaveEntriesActivatedCommandEnabled();
         }
 
-        protected override void HandleSelectedEntriesCollectionChanged()
-        {
-            base.HandleSelectedEntriesCollectionChanged();
-            CalculateDeleteEntriesCommandEnabled();
-        }
-
         public bool SaveEntriesActivatedCommandEnabled
         {
             get => _saveEntriesActivatedCommandEnabled;

@@ -88,13 +88,10 @@ namespace De.Lantavo.TrackSystem.ViewModel
         [Inject]
         public LantavoGroupsViewModel(ILantavoUserAccountingController userAccountingController) : base(userAccountingController, isImportExportAllowed: false)
         {
-            // The groups subscriptions are made before the first UpdateGroups call and the roles
-            // ones before UpdateAvailableRoles. At construction AvailableRoles is still empty, so
-            // the first pairs get a null Role and keep the raw name in AlternateRoleName until
-            // UpdateAvailableRoles builds them again with the roles.
+            // All subscriptions are made before UpdateAvailableRoles, which also builds the first
+            // pairs, so they resolve their roles from the start.
             UserAccountingController.DomainGroupToRoleDictionaryUpdated += UserAccountingController_DomainGroupToRoleDictionaryUpdated;
             UserAccountingController.DomainGroupsUpdated += UserAccountingController_DomainGroupsUpdated;
-            UpdateGroups();
             UserAccountingController.AvailableRolesUpdatedSuccessfully += UserAccountingController_AvailableRolesUpdatedSuccessfully;
             LantavoLocalization.StaticPropertyChanged += Localization_StaticPropertyChanged;
             UpdateAvailableRoles();
