@@ -68,11 +68,11 @@ namespace De.Lantavo.TrackSystem
                 OnPropertyChanged();
             }
         }
-        #region Overrides of LantavoClientSettings
+        #region Overrides of LantavoWpfClientSettingBase
 
         /// <summary>
         /// Stellt die clientprojektspezifischen Initialisierungsparameter zur Verfügung.
-        /// Implementing classes will simply construct and return an instance of LantavoClientSettingStatic
+        /// Implementing classes will simply construct and return an instance of LantavoClientSettingStaticData
         /// with appropriate constructor parameters according to the kind of project being developed.
         /// </summary>
         public override LantavoClientSettingStaticData GetExternalInitializationData()

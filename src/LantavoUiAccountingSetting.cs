@@ -108,18 +108,18 @@ namespace De.Lantavo.TrackSystem
 				var containerCount = other.AccountingFieldContainers.Count;
                 // Trims the list from the end down to the other list's count, so the remaining
                 // positions keep their specifiers; a removed container stops listening to its source.
-                for( var specifier = AccountingFieldContainers.Count - 1; specifier >= containerCount; specifier-- )
+                for( var index = AccountingFieldContainers.Count - 1; index >= containerCount; index-- )
                 {
-                    AccountingFieldContainers[specifier].InstallAccountingFieldContainer( null );
-                    AccountingFieldContainers.RemoveAt( specifier );
+                    AccountingFieldContainers[index].InstallAccountingFieldContainer( null );
+                    AccountingFieldContainers.RemoveAt( index );
                 }
                 // New containers get position plus one, for example index 2 becomes specifier 3.
-                for( var specifier = AccountingFieldContainers.Count; specifier < containerCount; specifier++ )
-                    AccountingFieldContainers.Add( new LantavoUiAccountingFieldContainer( specifier + 1 ) );
+                for( var index = AccountingFieldContainers.Count; index < containerCount; index++ )
+                    AccountingFieldContainers.Add( new LantavoUiAccountingFieldContainer( index + 1 ) );
                 // Items are copied by index; specifiers are not copied and stay tied to the
                 // position.
-                for( var specifier = 0; specifier < containerCount; specifier++ )
-                    AccountingFieldContainers[specifier].CopyContentFrom( other.AccountingFieldContainers[specifier] );
+                for( var index = 0; index < containerCount; index++ )
+                    AccountingFieldContainers[index].CopyContentFrom( other.AccountingFieldContainers[index] );
                 SelectedSubmitPausedRole = other.SelectedSubmitPausedRole;
             }
         }

@@ -132,7 +132,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
         #endregion
 
-        #region overrides of LantavoUserAccountSettingViewModelBase<LantavoUiAccountingSetting,LantavoUiAccountingSettingEditorEntry>
+        #region overrides of LantavoControllerSettingEditorViewModelBase<LantavoUiAccountingSetting,LantavoUiAccountingSettingEditorEntry>
 
         protected override void UpdateFromUserAccountingController(LantavoUiAccountingSetting item)
         {

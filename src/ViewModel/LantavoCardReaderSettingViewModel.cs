@@ -36,7 +36,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
         #region Properties
 
-        private RelayCommand _readCardNumberCommand;
+        private RelayCommand _readTestCardCommand;
 
         /// <summary>
         /// Kartennummer einlesen
@@ -45,7 +45,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         {
             get
             {
-                return _readCardNumberCommand ?? (_readCardNumberCommand = new RelayCommand(async () =>
+                return _readTestCardCommand ?? (_readTestCardCommand = new RelayCommand(async () =>
                 {
                     try
                     {
@@ -254,8 +254,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
             CardTypes.Add(LantavoCardType.EtfelDecimal_Siedle);
             CardTypes.Add(LantavoCardType.SchmidtDecimal_Schmidt);
 
-            // Assigned before This_PropertyChanged is subscribed? No: subscription is above, so
-            // this assignment also writes the name back and may reinitialize the provider.
+            // This_PropertyChanged is subscribed above, so this assignment also writes the name back
+            // and may reinitialize the provider.
             LocalCardReaderName = _clientSettingController.ClientSetting.CardReaderName;
 
             var availableReaders = _cardReaderProvider.AvailableReaders;

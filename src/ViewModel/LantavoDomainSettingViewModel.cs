@@ -23,7 +23,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 		private readonly ILantavoSettingController _settingController;
 		private readonly string _currentDomainName;
 		private bool _itemChanged = false;
-		private const string IMPORT_EXPORT_FILE_FILTER = "cer Files (*.cer)|*.cer";
+		private const string CERTIFICATE_FILE_FILTER = "cer Files (*.cer)|*.cer";
 
 		#region Public_Properties
 
@@ -794,7 +794,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 						// without one.
 						case MessageBoxResult.Yes:
 							// show file selection dialog and import selected file
-							string fileName = LantavoFileNameDialog.GetOpenFileName(LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_OpenFileDialog_Certificates_Title"), IMPORT_EXPORT_FILE_FILTER, null);
+							string fileName = LantavoFileNameDialog.GetOpenFileName(LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("_OpenFileDialog_Certificates_Title"), CERTIFICATE_FILE_FILTER, null);
 							if (!string.IsNullOrEmpty(fileName))
 							{
 								// If the certificate install throws, SSL stays off and the

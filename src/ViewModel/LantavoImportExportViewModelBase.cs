@@ -247,19 +247,19 @@ namespace De.Lantavo.TrackSystem.ViewModel
                             {
                                 // The CSV work runs on a thread-pool thread, so UI work inside it
                                 // has to go through the dispatcher.
-                                bool exportSuccessFul = await Task.Run(
+                                bool importSuccessful = await Task.Run(
                                     () =>
                                     {
-                                        (bool succeeded, IReadOnlyList<TItem> list, bool cancel, bool tracing) retVal = LantavoImportExportTools.TryImportFromCsv(
+                                        (bool succeeded, IReadOnlyList<TItem> list, bool cancel, bool warning) retVal = LantavoImportExportTools.TryImportFromCsv(
                                             openFileDialog.FileName,
                                             ImportItemsActionCancelOperationCallback,
                                             ConvertFromLine);
 
                                         bool succeeded = retVal.succeeded;
                                         IReadOnlyList<TItem> itemList = retVal.list;
-                                        bool tracing = retVal.tracing;
+                                        bool warning = retVal.warning;
 
-                                        if (tracing)
+                                        if (warning)
                                         {
                                             // Warn user and ask him if he wants to continue.
                                             LantavoDispatcherHelper.RunNormalPriorityAsync(
@@ -312,9 +312,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                     },
                                     _importItemsActionCancellationTokenSource.Token).ConfigureAwait(false);
 
-                                // The name says export, but here the value holds the import
-                                // result.
-                                if (exportSuccessFul)
+                                if (importSuccessful)
                                 {
                                     LantavoTracer.TraceInfo("Import successful. File: {0}", openFileDialog.FileName);
                                 }
@@ -432,7 +430,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                             {
                                 // ExportableItems is read from the worker thread while
                                 // TryExportToCsv walks it.
-                                bool exportSuccessFul = await Task.Run(
+                                bool exportSuccessful = await Task.Run(
                                     () =>
                                     {
                                         (bool succeeded, bool cancel) retVal = LantavoImportExportTools.TryExportToCsv(
@@ -455,7 +453,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                     },
                                     _exportItemsActionCancellationTokenSource.Token).ConfigureAwait(false);
 
-                                if (exportSuccessFul)
+                                if (exportSuccessful)
                                 {
                                     LantavoTracer.TraceInfo("Export successful. File: {0}", saveFileDialog.FileName);
                                 }

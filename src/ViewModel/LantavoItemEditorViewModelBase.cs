@@ -25,7 +25,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         /// <summary>
         /// Placeholder used when no invalid properties are known.
         /// </summary>
-        private static readonly string[] values = new string[] { "null" };
+        private static readonly string[] NullInvalidProperties = new string[] { "null" };
 
         /// <summary>
         /// Flag.
@@ -48,13 +48,13 @@ namespace De.Lantavo.TrackSystem.ViewModel
         /// </summary>
         private bool _resetEntryEnabled;
         
-        private RelayCommand _saveEntyCommand;
+        private RelayCommand _saveEntryCommand;
 
         /// <summary>
         /// Set only for the duration of one save, so that CalculateSaveEntryCommandEnabled reports
         /// false while it runs.
         /// </summary>
-        private bool _saveEntyCommandBusy = false;
+        private bool _saveEntryCommandBusy = false;
 
         private bool _saveEntryCommandEnabled;
 
@@ -132,12 +132,12 @@ namespace De.Lantavo.TrackSystem.ViewModel
         {
             get
             {
-                return _saveEntyCommand ?? (_saveEntyCommand = new RelayCommand(
+                return _saveEntryCommand ?? (_saveEntryCommand = new RelayCommand(
                     async () =>
                     {
                         // SaveEntryCommand has no CanExecute delegate; views gate it through
                         // SaveEntryCommandEnabled, which reads this flag.
-                        _saveEntyCommandBusy = true;
+                        _saveEntryCommandBusy = true;
                         CalculateSaveEntryCommandEnabled();
 
                         try
@@ -160,7 +160,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                         }
                         finally
                         {
-                            _saveEntyCommandBusy = false;
+                            _saveEntryCommandBusy = false;
                             CalculateSaveEntryCommandEnabled();
                         }
                     }));
@@ -186,7 +186,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
         protected void CalculateSaveEntryCommandEnabled()
         {
             // Recomputed when IsEdited changes and when a save starts or ends.
-            SaveEntryCommandEnabled = CanSaveEntry() && !_saveEntyCommandBusy;
+            SaveEntryCommandEnabled = CanSaveEntry() && !_saveEntryCommandBusy;
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                 LantavoTracer.TraceDebug("invalid entry when trying to save:");
                 // The placeholder array is used when InvalidProperties is null, so the trace line
                 // still has content.
-                LantavoTracer.TraceDebug("   {0}: {1}.", EditorEntry.Item.GetType().Name, string.Join(", ", EditorEntry.InvalidProperties ?? values));
+                LantavoTracer.TraceDebug("   {0}: {1}.", EditorEntry.Item.GetType().Name, string.Join(", ", EditorEntry.InvalidProperties ?? NullInvalidProperties));
                 return Task.FromResult(false);
             }
 

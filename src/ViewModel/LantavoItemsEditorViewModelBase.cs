@@ -137,14 +137,14 @@ namespace De.Lantavo.TrackSystem.ViewModel {
               using(new LantavoWaitCurser()) {
                 // ConfigureAwait(true) keeps the continuation on the UI thread, which the
                 // observable collections and the wait cursor require.
-                IEnumerable<(int itemsWithFault, bool isSuccess)> res = await DeleteEntriesAsync(
+                IEnumerable<(int Id, bool Saved)> res = await DeleteEntriesAsync(
                   onlySelected: true
                 ).ConfigureAwait(true);
                 // A null result or any failed part is only traced; nothing is rolled back in the
                 // lists.
                 if(
                     res == null
-                    || res.Any(x => !x.isSuccess)
+                    || res.Any(x => !x.Saved)
                 ) {
                   LantavoTracer.TraceWarning("Deleting Entries not successful");
                 }
@@ -454,7 +454,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
     /// Entries leave the lists first, before the store is asked to delete, so the view updates
     /// immediately. New entries are only discarded and never reach the store.
     /// </summary>
-    private async Task<IEnumerable<(int itemsWithFault, bool isSuccess)>> DeleteEntriesAsync(bool onlySelected) {
+    private async Task<IEnumerable<(int Id, bool Saved)>> DeleteEntriesAsync(bool onlySelected) {
       TEditorEntry[] entries = (onlySelected ? this.SelectedEntries : this.EditorEntries).ToArray();
 
       this.RemoveEditorEntries(entries, null);
@@ -466,7 +466,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
       if(entriesToBeDeleted.Length != 0) {
         IEnumerable<TItem> itemsToBeDeleted = entriesToBeDeleted.Select(x => x.Item);
 
-        IEnumerable<(int itemsWithFault, bool isSuccess)> saveResults = await AddOrUpdateOrDeleteItemsAsync(null, itemsToBeDeleted).ConfigureAwait(true);
+        IEnumerable<(int Id, bool Saved)> saveResults = await AddOrUpdateOrDeleteItemsAsync(null, itemsToBeDeleted).ConfigureAwait(true);
         // Old entries stay selected until the store returns at least one result; then they are
         // reset and removed with onlyDeselectOld true. Only new ones were removed earlier, so the
         // old ones still sit in EditorEntries here.
@@ -478,7 +478,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
         }
         return saveResults;
       } else {
-        return Enumerable.Empty<(int itemsWithFault, bool isSuccess)>();
+        return Enumerable.Empty<(int Id, bool Saved)>();
       }
     }
 
@@ -503,7 +503,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
       }
     }
 
-    protected async Task<IEnumerable<(int itemsWithFault, bool isSuccess)>> SaveEntriesAsync(
+    protected async Task<IEnumerable<(int Id, bool Saved)>> SaveEntriesAsync(
       bool onlySelected,
       TSaveArgument argument
     ) {
@@ -530,7 +530,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
             this.PrepareItemBeforeSaved(target, argument);
           }
 
-          IEnumerable<(int itemsWithFault, bool isSuccess)> saveResults = await AddOrUpdateOrDeleteItemsAsync(targets, null).ConfigureAwait(true);
+          IEnumerable<(int Id, bool Saved)> saveResults = await AddOrUpdateOrDeleteItemsAsync(targets, null).ConfigureAwait(true);
           // After a save that returns results, new entries are dropped and old ones deselected;
           // the saved items are expected to come back through the visible items reference.
           if(saveResults.Any()) {
@@ -553,7 +553,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
           }
         }
       }
-      return Enumerable.Empty<(int itemsWithFault, bool isSuccess)>();
+      return Enumerable.Empty<(int Id, bool Saved)>();
     }
 
     private void AddEditorEntries(TEditorEntry[] entries, bool? onlySelect) {
@@ -586,13 +586,13 @@ namespace De.Lantavo.TrackSystem.ViewModel {
       // onlyDeselectOld picks the scope. false: all given entries are deselected and fully
       // removed. true: all are deselected, only new ones are removed. null: only new ones are
       // deselected and removed. Example: 3 entries with 1 new and true deselects 3 and removes 1.
-      TEditorEntry[] newEntries = onlyDeselectOld == false ? entries
+      TEditorEntry[] entriesToBeRemoved = onlyDeselectOld == false ? entries
         : entries.Where(x => x.IsNew).ToArray();
-      TEditorEntry[] oldEntries = !onlyDeselectOld.HasValue ? newEntries
+      TEditorEntry[] entriesToBeDeselected = !onlyDeselectOld.HasValue ? entriesToBeRemoved
         : entries;
 
       this.SelectedEntries.CollectionChanged -= this.SelectedEntries_CollectionChanged;
-      foreach(TEditorEntry entry in oldEntries) {
+      foreach(TEditorEntry entry in entriesToBeDeselected) {
         SelectedEntries.Remove(entry);
       }
       this.SelectedEntries.CollectionChanged += this.SelectedEntries_CollectionChanged;
@@ -600,7 +600,7 @@ namespace De.Lantavo.TrackSystem.ViewModel {
 
       // Handlers are detached before removal and Cleanup so a removed entry cannot keep calling
       // back into this view model.
-      foreach(TEditorEntry entry in newEntries) {
+      foreach(TEditorEntry entry in entriesToBeRemoved) {
         entry.Item.PropertyChanged -= this.EntryItem_PropertyChanged;
         entry.PropertyChanged -= this.Entry_PropertyChanged;
         EditorEntries.Remove(entry);

@@ -102,7 +102,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
 		#endregion
 
-        #region Overrides of LantavoAccountingItemsViewModelBase
+        #region Overrides of LantavoAccountingItemsEditorViewModelBase
 
         protected override string SelectKey(LantavoRoleEditorEntry entry)
 		{
@@ -165,7 +165,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 			base.AdditionalCleanup();
 		}
 
-		#region Implementation of ILantavoAccountingItemImportExportHandler
+		#region Overrides of LantavoImportExportViewModelBase
 
 		/// <inheritdoc />
 		protected override string ConvertToLine(LantavoRole item, char firstSeparator, char secondSeparator)

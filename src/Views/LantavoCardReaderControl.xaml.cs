@@ -10,7 +10,7 @@ namespace De.Lantavo.TrackSystem.Views
 	public partial class LantavoCardReaderControl : UserControl
 	{
 		/// <summary>
-		/// Only loads the XAML; the control has no code of its own.
+		/// Only loads the XAML.
 		/// </summary>
 		public LantavoCardReaderControl()
 		{
