@@ -58,8 +58,7 @@ namespace De.Lantavo.TrackSystem
 
                 LantavoLocalizationTools.DefineTracing();
 
-                var dispatcher = new LantavoDispatcherWrapper();
-                LantavoDispatcherHelper.Initialize(dispatcher);
+                LantavoDispatcherHelper.Initialize(new LantavoDispatcherWrapper());
 
                 if (_interpretationErrorCode is null)
                 {

@@ -22,9 +22,7 @@ namespace De.Lantavo.TrackSystem
         /// </summary>
         public override IList<string> InvalidItemProperties()
         {
-            IList<string> ret = base.InvalidItemProperties();
-
-            return ret;
+            return base.InvalidItemProperties();
         }
 
         #endregion

@@ -232,8 +232,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
             var entryIds = EditorEntries.Where(x => x.IsNew).Select(x => x.Item.Id).ToArray();
             // New items get negative ids below every other new entry's id, so they never clash
             // with saved ones; with new ids -1 and -3 the next is -4, with none it is -1.
-            var candidate = (entryIds.Length > 0 ? entryIds.Min() : 0) - 1;
-            item.Id = candidate;
+            item.Id = (entryIds.Length > 0 ? entryIds.Min() : 0) - 1;
             // New items start inactive; the save command chosen decides their final state.
             item.IsActive = false;
         }

@@ -65,7 +65,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                         // block; block 2 with bytes 3 to 7 is sent as 35 to 39. The values come
                         // from OriginalItem, so only the last loaded or saved setting is tested,
                         // not unsaved edits.
-                        var readerResult = await _cardReaderProvider.ReadData(
+                        ScanCardResult = await _cardReaderProvider.ReadData(
                             OriginalItem.Sector, 
                             OriginalItem.Block * 16 + OriginalItem.ByteStartIndex,
                             OriginalItem.Block * 16 + OriginalItem.ByteEndIndex,
@@ -73,8 +73,6 @@ namespace De.Lantavo.TrackSystem.ViewModel
                             OriginalItem.KeyA,
                             OriginalItem.KeyB)
                             .ConfigureAwait(true);
-
-                        ScanCardResult = readerResult;
                     }
                     catch (Exception ex)
                     {

@@ -330,7 +330,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 						// Receivers set HasDirtyIssues on the shared message object during the
 						// synchronous Send.
 						var message = new LantavoCheckDirtyIssuesMessageObject();
-						((IMessenger)WeakReferenceMessenger.Default).Send<LantavoCheckDirtyIssuesMessageObject, string>(message, "CheckDirtyIssuesMessage");
+						WeakReferenceMessenger.Default.Send<LantavoCheckDirtyIssuesMessageObject, string>(message, "CheckDirtyIssuesMessage");
 						if (!message.HasDirtyIssues)
 						{
 							JoiningAndLeavingDomainApplyCommandStatus = LantavoConnectionTestState.Unknown;
@@ -338,7 +338,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 
 							try
 							{
-								((IMessenger)WeakReferenceMessenger.Default).Send(new LantavoJoiningAndLeavingDomainSettingMessageObject());
+								WeakReferenceMessenger.Default.Send(new LantavoJoiningAndLeavingDomainSettingMessageObject());
 							}
 							catch (Exception ex)
 							{
@@ -625,7 +625,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 			// ConfigureAwait(false): the reboot and close message do not need the UI thread.
 			await Task.Delay(3000).ConfigureAwait(false);
 			_settingController.ServiceDoReboot(false);
-			((IMessenger)WeakReferenceMessenger.Default).Send<string>(string.Empty);
+			WeakReferenceMessenger.Default.Send<string>(string.Empty);
 		}
 
 

@@ -97,10 +97,9 @@ namespace De.Lantavo.TrackSystem.ViewModel
             if (!result)
                 tmpItems = null;
 
-            IReadOnlyList<TItem> items = tmpItems;
-            LantavoTracer.TraceInfo("Try import from file '{0}' returns {1}. canceled = {2}. ({3} items)", path, result, canceled, items != null ? items.Count : 0);
+            LantavoTracer.TraceInfo("Try import from file '{0}' returns {1}. canceled = {2}. ({3} items)", path, result, canceled, tmpItems != null ? tmpItems.Count : 0);
 
-            return (result, items, canceled, warning);
+            return (result, tmpItems, canceled, warning);
         }
 
         public static (bool Succeeded, bool Canceled) TryExportToCsv<TItem>(string path, IEnumerable<TItem> items,

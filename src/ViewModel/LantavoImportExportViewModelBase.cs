@@ -219,7 +219,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                         // The first callback creates the cancellation source and the second
                         // disposes it and sets it to null; both run under the lock that the cancel
                         // branch and the callback also take.
-                        using (LantavoWaitCurser lantavoWaitCurser = new LantavoWaitCurser(
+                        using (new LantavoWaitCurser(
                             () =>
                             {
                                 // Enable cancel dialog
@@ -256,10 +256,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                             ConvertFromLine);
 
                                         bool succeeded = retVal.succeeded;
-                                        IReadOnlyList<TItem> itemList = retVal.list;
-                                        bool warning = retVal.warning;
 
-                                        if (warning)
+                                        if (retVal.warning)
                                         {
                                             // Warn user and ask him if he wants to continue.
                                             LantavoDispatcherHelper.RunNormalPriorityAsync(
@@ -304,7 +302,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                             // is passed for deletion together with the imported
                                             // list. .Result blocks this worker thread, not the UI
                                             // thread.
-                                            IEnumerable<(int Id, bool Saved)> resultList = AddOrUpdateOrDeleteItemsAsync(itemList, itemsToBeDeleted).Result;
+                                            IEnumerable<(int Id, bool Saved)> resultList = AddOrUpdateOrDeleteItemsAsync(retVal.list, itemsToBeDeleted).Result;
                                             succeeded = resultList.All(x => x.Saved);
                                         }
 
@@ -407,7 +405,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                     {
                         // This has the same lifetime rule as the import: the source lives only
                         // while this using block is active.
-                        using (LantavoWaitCurser lantavoWaitCurser = new LantavoWaitCurser(
+                        using (new LantavoWaitCurser(
                             () =>
                             {
                                 // Enable cancel dialog
@@ -439,8 +437,6 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                             ExportItemsActionCancelOperationCallback,
                                             ConvertToLine);
 
-                                        bool succeeded = retVal.succeeded;
-
                                         // cancel is set when the callback saw a cancel request, so
                                         // this throw turns it into OperationCanceledException.
                                         if (retVal.cancel)
@@ -449,7 +445,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
                                             _exportItemsActionCancellationTokenSource.Token.ThrowIfCancellationRequested();
                                         }
 
-                                        return succeeded;
+                                        return retVal.succeeded;
                                     },
                                     _exportItemsActionCancellationTokenSource.Token).ConfigureAwait(false);
 

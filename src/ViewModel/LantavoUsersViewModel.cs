@@ -63,9 +63,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
       {
         try
         {
-          var entryItem = entry?.Item;
-
-          if (entryItem is LantavoUser user)
+          if (entry?.Item is LantavoUser user)
           {
             // With no card reader setting configured, the command does nothing and the card number
             // is left unchanged.

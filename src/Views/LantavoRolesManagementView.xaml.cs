@@ -65,8 +65,7 @@ namespace De.Lantavo.TrackSystem.Views
             }
 
             var listBoxes = popup.GetDescendants<LantavoObservableListBox>();
-            var listBox = listBoxes.SingleOrFirstOrDefault(x => LantavoTracer.TraceThisCannotHappen("More than one {1} within {0}.", "Popup", "LantavoObservableListBox"));
-            return listBox;
+            return listBoxes.SingleOrFirstOrDefault(x => LantavoTracer.TraceThisCannotHappen("More than one {1} within {0}.", "Popup", "LantavoObservableListBox"));
         }
 
         /// <summary>
@@ -158,7 +157,7 @@ namespace De.Lantavo.TrackSystem.Views
 
             var containingRecord = (sender as ValueEditor)?.DataContext as DataRecord;
             var roleEditorEntry = containingRecord?.DataItem as LantavoRoleEditorEntry;
-            var role = roleEditorEntry?.Item as LantavoRole;
+            var role = roleEditorEntry?.Item;
             if (role != null)
             {
                 if (role.AllowRename != (string.IsNullOrWhiteSpace(role.LocalizationKey)))

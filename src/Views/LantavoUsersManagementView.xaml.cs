@@ -37,7 +37,7 @@ namespace De.Lantavo.TrackSystem.Views
             var grid = this.GetDescendants<XamDataGrid>(false).FirstOrDefault();
             if (grid != null)
             {
-                grid.Records.CollectionChanged += new NotifyCollectionChangedEventHandler(Records_CollectionChanged);
+                grid.Records.CollectionChanged += Records_CollectionChanged;
             }
         }
 
@@ -47,8 +47,7 @@ namespace De.Lantavo.TrackSystem.Views
         /// </summary>
         private static LantavoObservableListBox GetPopupListBoxFromSender(object sender)
         {
-            var senderFrameworkElement = sender as FrameworkElement;
-            if (!(sender is FrameworkElement))
+            if (!(sender is FrameworkElement senderFrameworkElement))
             {
                 return null;
             }
@@ -58,8 +57,7 @@ namespace De.Lantavo.TrackSystem.Views
                 return null;
             }
             // More than one list box in a pop-up is only traced; the first one is still used.
-            var res = popUp.GetDescendants<LantavoObservableListBox>(false).SingleOrFirstOrDefault(x => LantavoTracer.TraceThisCannotHappen("More than one {1} within {0}.", nameof(Popup), nameof(LantavoObservableListBox)));
-            return res;
+            return popUp.GetDescendants<LantavoObservableListBox>(false).SingleOrFirstOrDefault(x => LantavoTracer.TraceThisCannotHappen("More than one {1} within {0}.", nameof(Popup), nameof(LantavoObservableListBox)));
         }
 
         private static void StartEditMode(IList collection)
