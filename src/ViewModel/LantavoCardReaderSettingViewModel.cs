@@ -360,8 +360,8 @@ namespace De.Lantavo.TrackSystem.ViewModel
                 item.ServerCardType = _settingController.Setting.CardReaderSetting.CardType;
                 item.ServerDetectedCardReader = _settingController.Setting.CardReaderSetting.DetectedCardReader;
 
-                // A missing key mode from the server is shown as 0.
-                item.KeyMode = _settingController.Setting.CardReaderSetting.CardKeyMode ?? 0;
+                // A missing key mode from the server is shown as KeyA.
+                item.KeyMode = _settingController.Setting.CardReaderSetting.CardKeyMode ?? LantavoCardKeyMode.KeyA;
                 item.KeyA = _settingController.Setting.CardReaderSetting.CardKeyA;
                 item.KeyB = _settingController.Setting.CardReaderSetting.CardKeyB;
 
