@@ -153,9 +153,9 @@ namespace De.Lantavo.TrackSystem.ViewModel
                 {
                     File.Delete(path);
                 }
-                catch (Exception exp2)
+                catch (Exception exp)
                 {
-                    LantavoTracer.TraceError("Could not delete export file '{0}'. Error message: {1}.", path, exp2.MessageAndType());
+                    LantavoTracer.TraceError("Could not delete export file '{0}'. Error message: {1}.", path, exp.MessageAndType());
                 }
             }
             LantavoTracer.TraceInfo("Try export to file '{0}' returns {1}. canceled = {2}.", path, result, canceled);
