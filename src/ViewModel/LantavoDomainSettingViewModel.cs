@@ -330,7 +330,7 @@ namespace De.Lantavo.TrackSystem.ViewModel
 						// Receivers set HasDirtyIssues on the shared message object during the
 						// synchronous Send.
 						var message = new LantavoCheckDirtyIssuesMessageObject();
-						WeakReferenceMessenger.Default.Send<LantavoCheckDirtyIssuesMessageObject, string>(message, "CheckDirtyIssuesMessage");
+						WeakReferenceMessenger.Default.Send<LantavoCheckDirtyIssuesMessageObject, string>(message, LantavoCheckDirtyIssuesMessageObject.Token);
 						if (!message.HasDirtyIssues)
 						{
 							JoiningAndLeavingDomainApplyCommandStatus = LantavoConnectionTestState.Unknown;
